@@ -259,7 +259,7 @@ namespace System
 			// Get properties from the object
 			var properties = typeof(T).GetProperties();
 
-			// Changes are only recorded on the path where followRelationships is false.
+			// Changes are recorded on both paths.
 			var changes = new List<PropertyChanged>();
 
 			foreach (var property in properties)
@@ -283,10 +283,14 @@ namespace System
 					!fromObjValue.Equals(toObjValue);
 
 				// When followRelationships is true every eligible property is set directly,
-				// including relationship properties, and nothing is tracked.
+				// including relationship properties, and recorded when it differed.
 				if (OverwriteExisting || emptyObj)
 					if (followRelationships)
+					{
 						property.SetValue(toObject, fromObjValue, null);
+						if (hasChanged)
+							changes.Add(new PropertyChanged(property.Name, toObjValue, fromObjValue));
+					}
 					else
 					{
 						// A change is recorded only if the property type was copied and the value
@@ -297,7 +301,7 @@ namespace System
 					}
 			}
 
-			// Empty when nothing changed or when followRelationships is true.
+			// Empty when nothing changed.
 			return changes;
 		}
 

@@ -69,6 +69,17 @@ namespace System
         }
 
         /// <summary>
+        /// Returns the derived value from the given string as the given value type.
+        /// </summary>
+        /// <typeparam name="T">The value type to parse into</typeparam>
+        /// <param name="str">The string to derive the value from</param>
+        /// <returns>The parsed value; null if the value could not be parsed.</returns>
+        public static T? ParseValueOrNull<T>(this string str) where T : struct
+        {
+            return (T?)ParseValueOrNull(str, typeof(T));
+        }
+
+        /// <summary>
         /// Tries the parse or parse using reflection.
         /// </summary>
         /// <param name="str">The string.</param>

@@ -101,10 +101,10 @@ namespace System
 				case 3:
 					return "...";
 				default:
-					// Longer strings keep length characters and add three dots, so the result is
-					// length plus 3 long; e.g. "abcdefgh" at 5 gives "abcde...". A negative length
+					// Longer strings keep length minus 3 characters and add three dots, so the result
+					// is at most length long; e.g. "abcdefgh" at 5 gives "ab...". A negative length
 					// reaches this branch and makes Substring throw.
-					return (str.Length < length ? str : str.Substring(0, length) + "...");
+					return (str.Length <= length ? str : str.Substring(0, length - 3) + "...");
 			}
 		}
 
@@ -150,7 +150,7 @@ namespace System
 			// Removes runs of tabs, whitespace between a closing and an opening angle bracket, and
 			// whitespace runs that start at a newline.
 			return System.Text.RegularExpressions.Regex.Replace(
-				str, @"(?<=[^])\t{2,}|(?<=[>])\s{2,}(?=[<])|(?<=[>])\s{2,11}(?=[<])|(?=[\n])\s{2,}",
+				str, @"(?<=[\s\S])\t{2,}|(?<=[>])\s{2,}(?=[<])|(?<=[>])\s{2,11}(?=[<])|(?=[\n])\s{2,}",
 				string.Empty);
 		}
 	}

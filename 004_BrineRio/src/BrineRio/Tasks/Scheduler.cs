@@ -198,9 +198,9 @@ namespace BrineRio.Tasks
 					lock (TaskLock)
 					{
 						// Tasks run while TaskLock is held, so AddTask and RemoveTask block until
-						// the pass finishes; the latest due task runs first.
+						// the pass finishes; the most overdue task runs first.
 						foreach (var task in Tasks.Where(q => q.NextRunTime <= DateTime.UtcNow)
-							.OrderByDescending(o => o.NextRunTime))
+							.OrderBy(o => o.NextRunTime))
 						{
 							task.RunTask(context);
 						}

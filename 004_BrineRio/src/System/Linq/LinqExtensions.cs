@@ -151,9 +151,9 @@ namespace System.Linq
         public static IEnumerable<T> Search<T>(this IEnumerable<T> source, string[] searchTerms, params Expression<Func<T, string>>[] matchFields)
         {
             // An in-memory source is turned into a queryable so that the same expression-based
-            // search can be used. SqlMethods.Like is then evaluated by the in-memory provider
-            // rather than by SQL.
-            return source.AsQueryable().Search(searchTerms, matchFields);
+            // search can be used. SqlMethods.Like runs only in SQL, so it is translated to its
+            // CLR equivalent for the in-memory provider.
+            return source.AsQueryable().Search(searchTerms, matchFields).WithTranslations();
         }
 
         /// <summary>
@@ -167,7 +167,7 @@ namespace System.Linq
         /// <returns>Returns an enumerable list of items from the source that match the search criteria</returns>
         public static IEnumerable<T> Search<T>(this IEnumerable<T> source, string likeFormat, string[] searchTerms, params Expression<Func<T, string>>[] matchFields)
         {
-            return source.AsQueryable().Search(likeFormat, searchTerms, matchFields);
+            return source.AsQueryable().Search(likeFormat, searchTerms, matchFields).WithTranslations();
         }
 
         /// <summary>
@@ -181,7 +181,7 @@ namespace System.Linq
         /// <returns>Returns an enumerable list of items from the source that match the search criteria</returns>
         public static IEnumerable<T> SearchByTerm<T>(this IEnumerable<T> source, string equalsTerm, string likeTerm, params Expression<Func<T, string>>[] matchFields)
         {
-            return source.AsQueryable().SearchByTerm(equalsTerm, likeTerm, matchFields);
+            return source.AsQueryable().SearchByTerm(equalsTerm, likeTerm, matchFields).WithTranslations();
         }
 
         /// <summary>
@@ -203,8 +203,8 @@ namespace System.Linq
 
             source.AsQueryable().SearchByTerm(equalsTerm, likeTerm, ref matchesQuery, ref likesQuery, matchFields);
 
-            matches = matchesQuery;
-            likes = likesQuery;
+            matches = matchesQuery.WithTranslations();
+            likes = likesQuery.WithTranslations();
         }
 
         #endregion Search
@@ -224,10 +224,10 @@ namespace System.Linq
             if (orderExpr == null)
                 return source;
 
-            // The check uses the runtime type of source. A query that already went through OrderBy
-            // gets ThenBy, which keeps the earlier keys as primary keys. Any other query starts a
-            // new ordering.
-            if (typeof(IOrderedQueryable<TSource>).IsAssignableFrom(source.GetType()))
+            // The check uses the type of the query's expression. A query that already went through
+            // OrderBy gets ThenBy, which keeps the earlier keys as primary keys. Any other query
+            // starts a new ordering.
+            if (source.Expression.Type == typeof(IOrderedQueryable<TSource>))
                 return (source as IOrderedQueryable<TSource>).ThenBy<TSource, TKey>(orderExpr);
 
             return source.OrderBy<TSource, TKey>(orderExpr);
@@ -248,7 +248,7 @@ namespace System.Linq
             if (orderExpr == null)
                 return source;
 
-            if (typeof(IOrderedQueryable<TSource>).IsAssignableFrom(source.GetType()))
+            if (source.Expression.Type == typeof(IOrderedQueryable<TSource>))
                 return (source as IOrderedQueryable<TSource>).ThenByDescending<TSource, TKey>(orderExpr);
 
             return source.OrderByDescending<TSource, TKey>(orderExpr);
@@ -995,29 +995,30 @@ namespace System.Linq
         {
             MethodInfo containsMethod = LinqExtensions.GetContainsMethod<TValue>();
 
-            // Each block is run as a separate NOT IN() query against source, and the rows from
-            // each query are yielded in turn.
+            // Each block adds a NOT IN() test, and the tests are joined with AND, so one query
+            // keeps only the rows that are in none of the blocks.
+            ParameterExpression parameter
+                = Expression.Parameter(typeof(T), "row");
+
+            InvocationExpression body
+                = Expression.Invoke(selector, parameter);
+
+            Expression notIn = null;
+
             foreach (TValue[] list in values.GetBlocks(blockSize))
             {
-                ParameterExpression parameter
-                    = Expression.Parameter(typeof(T), "row");
-
-                InvocationExpression body
-                    = Expression.Invoke(selector, parameter);
-
                 ConstantExpression arrayExpr =
                     Expression.Constant(list, typeof(TValue[]));
 
                 MethodCallExpression contains
                     = Expression.Call(containsMethod, arrayExpr, body);
 
-                Expression<Func<T, Boolean>> lambda
-                    = Expression.Lambda<Func<T, Boolean>>(Expression.Not(contains), parameter);
-
-                //Add the output to the collection [ordered set, but it might contain duplicates]
-                foreach (T item in source.Where(lambda))
-                    yield return item;
+                notIn = notIn == null ? Expression.Not(contains) : Expression.AndAlso(notIn, Expression.Not(contains));
             }
+
+            if (notIn != null)
+                foreach (T item in source.Where(Expression.Lambda<Func<T, Boolean>>(notIn, parameter)))
+                    yield return item;
 
             // values is enumerated again here. With no values there are no blocks, so the whole
             // source is yielded unfiltered.
@@ -1261,30 +1262,18 @@ namespace System.Linq
                             // Only strings containing a comma, a double quote or a line feed are
                             // quoted. Embedded quotes are doubled first, so a value such as a"b is
                             // written as "a""b". Other strings are written as they are.
-                            if (val.Contains(",") || val.Contains("\"") || val.Contains("\n"))
-                            {
+                            bool quoted = val.Contains(",") || val.Contains("\"") || val.Contains("\n");
+                            if (quoted)
                                 val = val.Replace("\"", "\"\"");
 
-                                // The length test runs after the quotes are doubled, so doubled
-                                // quotes count towards the limit. Anything longer than 31735
-                                // characters is cut to its first 31732 characters plus "...",
-                                // which again gives 31735 characters. For example, a
-                                // 40000-character value is written as 31735 characters inside
-                                // quotes.
-                                if (val.Length > 31735)
-                                {
-                                    // Cropping applies only inside the quoted branch. A long
-                                    // string with no comma, quote or line feed is written at full
-                                    // length.
-                                    val = val.Substring(0, 31732) + "...";
-                                }
+                            // The length test runs after the quotes are doubled, so doubled
+                            // quotes count towards the limit. Anything longer than 31735
+                            // characters, quoted or not, is cut to its first 31732 characters
+                            // plus "...", which again gives 31735 characters.
+                            if (val.Length > 31735)
+                                val = val.Substring(0, 31732) + "...";
 
-                                writer.Write("\"" + val + "\"");
-                            }
-                            else
-                            {
-                                writer.Write(val);
-                            }
+                            writer.Write(quoted ? "\"" + val + "\"" : val);
                         }
                         break;
                     // Non-string values go through StreamWriter.Write(object), which writes their

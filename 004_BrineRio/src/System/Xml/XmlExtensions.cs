@@ -5,13 +5,13 @@ namespace System.Xml
     public static class XmlExtensions
     {
         /// <summary>
-        /// A missing attribute yields an empty string, not null.
+        /// A missing attribute yields null.
         /// </summary>
         public static string GetValueOrNull(this XmlNode f, string attributeName)
         {
             XmlAttribute a = f.Attributes[attributeName];
             if (a == null)
-                return "";
+                return null;
             else
                 return a.Value;
         }

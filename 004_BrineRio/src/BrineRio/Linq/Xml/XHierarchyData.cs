@@ -126,10 +126,9 @@ namespace BrineRio.Linq.Xml
         /// <returns>The relative xpath for the specified node.</returns>
         private string GetRelativePath(XElement container)
         {
-            // The root gets -1 so its step carries no index. Other positions count every preceding
-            // sibling node from zero, text and comments included. An element after one text node
-            // and one element gets [2].
-            int position = (container.Parent == null) ? -1 : container.NodesBeforeSelf().Count();
+            // The root gets -1 so its step carries no index. Other positions are 1-based among the
+            // preceding sibling elements of the same name, as in xpath: the second book gets [2].
+            int position = (container.Parent == null) ? -1 : container.ElementsBeforeSelf(container.Name).Count() + 1;
 
             // Elements without a namespace use the bare local name; otherwise the in-scope prefix
             // is put in front, as in "x:item".

@@ -1,0 +1,22 @@
+using System;
+
+namespace BrineRio.Linq.Expressions
+{
+    /// <summary>
+    /// Names the field that holds the expression used in place of the marked member when a query
+    /// is rewritten by the <see cref="MappedQueryVisitor"/>.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Property | AttributeTargets.Field | AttributeTargets.Method, AllowMultiple = false)]
+    public sealed class MapToExpressionAttribute : Attribute
+    {
+        public MapToExpressionAttribute(string fieldName)
+        {
+            this.FieldName = fieldName;
+        }
+
+        /// <summary>
+        /// The name of the field (or property) holding the replacement expression.
+        /// </summary>
+        public string FieldName { get; private set; }
+    }
+}

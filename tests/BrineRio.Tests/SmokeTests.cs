@@ -1,0 +1,3 @@
+using System;
+using Xunit;
+public class SmokeTests { [Fact] public void Runs() { Assert.Equal("ab...", "abcdefgh".ToShortString(5)); } }
