@@ -20,6 +20,7 @@ using BrineRio.AutomaticVersions.Integration;
 using BrineRio.AutomaticVersions.Properties;
 using BrineRio.AutomaticVersions.Windows;
 using Constants = EnvDTE.Constants;
+using Globals = BrineRio.AutomaticVersions.Properties.Globals;
 using IServiceProvider = Microsoft.VisualStudio.OLE.Interop.IServiceProvider;
 using Task = System.Threading.Tasks.Task;
 
@@ -67,7 +68,7 @@ namespace BrineRio.AutomaticVersions
         /// second flag is true from a new-version command until that build finishes.
         /// </summary>
         private bool _IsBuilding, _IsNewVersionBuild;
-        private ProjectWrapperCollection _Projects = new ProjectWrapperCollection();
+        private ProjectWrapperCollection _Projects = new ProjectWrapperCollection(null);
 
         private uint
             _BuildEventsCookie,
@@ -82,6 +83,8 @@ namespace BrineRio.AutomaticVersions
         private Project _NewVersionTarget;
         private TaskListTraceListener _TaskListTraceListener;
         private StatusBarTraceListener _StatusBarTraceListener;
+        private BuildOutputTraceListener _BuildOutputTraceListener;
+        private GeneralOutputTraceListener _GeneralOutputTraceListener;
         private bool _ShowUpgradeMessage = true;
         /// <summary>
         /// A null value means no specific version part was requested.
@@ -267,7 +270,7 @@ namespace BrineRio.AutomaticVersions
             // The solution service is queried on the main thread.
             await JoinableTaskFactory.SwitchToMainThreadAsync(); // Note that queries for solution service may require the main thread
             IVsSolution solService = (await GetServiceAsync(typeof(SVsSolution))) as IVsSolution;
-            var value = solService.GetProperty((int)__VSPROPID.VSPROPID_IsSolutionFullyLoaded, out object isSolutionFullyLoaded);
+            var value = solService.GetProperty((int)__VSPROPID4.VSPROPID_IsSolutionFullyLoaded, out object isSolutionFullyLoaded);
             // The result is true only when the query succeeded and the property is a boolean set
             // to true. Any other result counts as not loaded.
             return ErrorHandler.Succeeded(value) && isSolutionFullyLoaded is bool && (bool)isSolutionFullyLoaded;
@@ -309,6 +312,14 @@ namespace BrineRio.AutomaticVersions
             {
                 Logger.Listeners.Remove(_StatusBarTraceListener);
                 _StatusBarTraceListener.Dispose();
+            }
+
+            if (_BuildOutputTraceListener != null)
+            {
+                Logger.Listeners.Remove(_BuildOutputTraceListener);
+                Logger.Listeners.Remove(_GeneralOutputTraceListener);
+                _BuildOutputTraceListener.Dispose();
+                _GeneralOutputTraceListener.Dispose();
             }
 
             return base.QueryClose(out canClose);
@@ -357,25 +368,25 @@ namespace BrineRio.AutomaticVersions
             // The version part is recorded before delegating, because the incrementor reads it
             // when each project begins building. A null value means the plain command or an
             // ordinary build.
-            _BuildCommandType = BuildCommandType.ProjectMajor;
+            _BuildCommandType = BuildCommandType.ProjectMajorVersion;
             BuildNewProjectVersion(sender, e);
         }
 
         private void BuildNewProjectMinorVersion(object sender, EventArgs e)
         {
-            _BuildCommandType = BuildCommandType.ProjectMinor;
+            _BuildCommandType = BuildCommandType.ProjectMinorVersion;
             BuildNewProjectVersion(sender, e);
         }
 
         private void BuildNewProjectBuildVersion(object sender, EventArgs e)
         {
-            _BuildCommandType = BuildCommandType.ProjectBuild;
+            _BuildCommandType = BuildCommandType.ProjectBuildVersion;
             BuildNewProjectVersion(sender, e);
         }
 
         private void BuildNewProjectRevisionVersion(object sender, EventArgs e)
         {
-            _BuildCommandType = BuildCommandType.ProjectRevision;
+            _BuildCommandType = BuildCommandType.ProjectRevisionVersion;
             BuildNewProjectVersion(sender, e);
         }
 
@@ -395,25 +406,25 @@ namespace BrineRio.AutomaticVersions
 
         private void BuildNewSolutionMajorVersion(object sender, EventArgs e)
         {
-            _BuildCommandType = BuildCommandType.SolutionMajor;
+            _BuildCommandType = BuildCommandType.SolutionMajorVersion;
             BuildNewSolutionVersion(sender, e);
         }
 
         private void BuildNewSolutionMinorVersion(object sender, EventArgs e)
         {
-            _BuildCommandType = BuildCommandType.SolutionMinor;
+            _BuildCommandType = BuildCommandType.SolutionMinorVersion;
             BuildNewSolutionVersion(sender, e);
         }
 
         private void BuildNewSolutionBuildVersion(object sender, EventArgs e)
         {
-            _BuildCommandType = BuildCommandType.SolutionBuild;
+            _BuildCommandType = BuildCommandType.SolutionBuildVersion;
             BuildNewSolutionVersion(sender, e);
         }
 
         private void BuildNewSolutionRevisionVersion(object sender, EventArgs e)
         {
-            _BuildCommandType = BuildCommandType.SolutionRevision;
+            _BuildCommandType = BuildCommandType.SolutionRevisionVersion;
             BuildNewSolutionVersion(sender, e);
         }
 
@@ -510,8 +521,8 @@ namespace BrineRio.AutomaticVersions
             string platformSuffix = !string.IsNullOrWhiteSpace(platform) ? "." + platform : null;
 
             settings.AssemblyInfoFilePath = properties.GetPropertyValue(Resources.AssemblyInfoFilePathVariable + platformSuffix);
-            settings.ShouldCreateLogs = properties.GetPropertyValueOrDefault(Resources.ShouldCreateLogs, true);
-            settings.AdvancedSettingsExpanded = properties.GetPropertyValueOrDefault(Resources.AdvancedSettingsExpanded, false);
+            settings.ShouldCreateLogs = properties.GetPropertyValueOrDefault(Resources.ShouldCreateLogs + platformSuffix, true);
+            settings.AdvancedSettingsExpanded = properties.GetPropertyValueOrDefault(Resources.AdvancedSettingsExpanded + platformSuffix, false);
             // A missing value falls back to the defaults given here. These match what the writer
             // leaves out, so values omitted on save come back the same on load.
             settings.PrimaryVersionType = properties.GetPropertyValueOrDefault(Resources.PrimaryVersionTypeVariable + platformSuffix, PrimaryVersionType.AssemblyVersion);
@@ -530,9 +541,9 @@ namespace BrineRio.AutomaticVersions
             settings.PackageVersionSettings = SemVerIncrementSettings.Parse(properties.GetPropertyValue(Resources.PackageVersionSettings + platformSuffix));
 
             settings.AssemblyInfoVersionSemVerSettings = SemVerIncrementSettings.Parse(properties.GetPropertyValue(Resources.AssemblyInfoVersionSemVerSettings + platformSuffix));
-            settings.AssemblyInfoVersionType = properties.GetPropertyValueOrDefault(Resources.AssemblyInfoVersionTypeVariable + platformSuffix, VersionType.Native);
+            settings.AssemblyInfoVersionType = properties.GetPropertyValueOrDefault(Resources.AssemblyInfoVersionTypeVariable + platformSuffix, VersionType.SettingsVersion);
 
-            settings.InheritWinAppVersionFrom = properties.GetPropertyValueOrDefault(Resources.InheritWinAppVersionFromVariable + platformSuffix, WindowsApplicationVersionType.ProjectVersion);
+            settings.InheritWinAppVersionFrom = properties.GetPropertyValueOrDefault(Resources.InheritWinAppVersionFromVariable + platformSuffix, WindowsApplicationVersionType.None);
         }
 
         int IVsPersistSolutionProps.QuerySaveSolutionProps(IVsHierarchy pHierarchy, VSQUERYSAVESLNPROPS[] pqsspSave)
@@ -567,9 +578,9 @@ namespace BrineRio.AutomaticVersions
 
                 if (SettingsManager.HasModifications(projectID))
                 {
-                    // Only solution-level settings objects are written into this section. Other
-                    // settings kinds held under the same ID are not written here.
-                    foreach (var saveProperty in SettingsManager.Get(projectID).OfType<SolutionIncrementSettings>())
+                    // Solution settings, and the project settings kept here for projects without
+                    // build-property storage, are written into this section.
+                    foreach (var saveProperty in SettingsManager.Get(projectID))
                     {
                         WritePropertyValues(pPropBag, saveProperty);
 
@@ -1067,7 +1078,7 @@ namespace BrineRio.AutomaticVersions
         #region Private Methods
 
         /// <summary>
-        /// Both listeners are created lazily and only once, so calling this from every command and
+        /// The listeners are created lazily and only once, so calling this from every command and
         /// build event is harmless.
         /// </summary>
         private void InitializeTraceListeners()
@@ -1088,6 +1099,16 @@ namespace BrineRio.AutomaticVersions
                 {
                     Filter = new EventTypeFilter(SourceLevels.ActivityTracing) // Show VisualStudio status bar action messages only.
                 });
+            }
+
+            if (_BuildOutputTraceListener == null)
+            {
+                // Build results go to the build pane, the full log to the general pane.
+                Logger.Listeners.Add(_BuildOutputTraceListener = new BuildOutputTraceListener()
+                {
+                    Filter = new EventTypeFilter(SourceLevels.Information)
+                });
+                Logger.Listeners.Add(_GeneralOutputTraceListener = new GeneralOutputTraceListener());
             }
         }
 

@@ -24,14 +24,14 @@ namespace BrineRio.AutomaticVersions
     {
         DTE2 ApplicationObject;
         /// <summary>
-        /// Maps a SemVer MajorMinor source to the project property it reads. MajorMinor maps to an
-        /// empty name, so a lookup with it asks the project for a property named "".
+        /// Maps a SemVer MajorMinor source to the project property it reads. None (set manually)
+        /// maps to an empty name and is never looked up.
         /// </summary>
         Dictionary<MajorMinorType, string> MajorMinorToPropertyName = new Dictionary<MajorMinorType, string>()
         {
-            { MajorMinorType.Minor, "FileVersion" },
-            { MajorMinorType.Major , "AssemblyVersion" },
-            { MajorMinorType.MajorMinor, "" }
+            { MajorMinorType.AssemblyFileVersion, "FileVersion" },
+            { MajorMinorType.AssemblyVersion , "AssemblyVersion" },
+            { MajorMinorType.None, "" }
         };
 
         /// <summary>
@@ -137,7 +137,7 @@ namespace BrineRio.AutomaticVersions
                     {
                         if (MatchAndIncrement<AssemblyFileVersionAttribute>(
                             assemblyInfoPath, AssemblyFileVersion, settings.AssemblyFileVersionSettings, settings.ShouldCreateLogs,
-                            settings.PrimaryVersionType == PrimaryVersionType.FileVersion, isNewVersion, buildCommandType))
+                            settings.PrimaryVersionType == PrimaryVersionType.AssemblyFileVersion, isNewVersion, buildCommandType))
                         {
                             MarkAssemblyAttributeUpdated(assemblyInfoPath, typeof(AssemblyFileVersionAttribute));
                         }
@@ -274,7 +274,8 @@ namespace BrineRio.AutomaticVersions
 
         /// <summary>
         /// Raises the SemVer project property "Version", taking major and minor from the property
-        /// mapped by MajorMinor. For example, Minor reads FileVersion. The project is saved only
+        /// mapped by MajorMinor. For example, AssemblyFileVersion reads FileVersion; None keeps the
+        /// current major and minor. The project is saved only
         /// when the value changes, but the method returns true even when nothing changed.
         /// </summary>
         private bool MatchAndIncrementPackage(Project project, SemVerIncrementSettings incrementSettings, bool shouldCreateLogs)
@@ -283,7 +284,7 @@ namespace BrineRio.AutomaticVersions
             {
                 Property property = project.Properties.Item("Version");
                 var stringSemVer = new SemVer(property.Value.ToString());
-                var majorMinorValue = project.Properties.Item(this.MajorMinorToPropertyName[incrementSettings.MajorMinor]).Value.ToString();
+                var majorMinorValue = incrementSettings.MajorMinor == MajorMinorType.None ? null : project.Properties.Item(this.MajorMinorToPropertyName[incrementSettings.MajorMinor]).Value.ToString();
                 var newSemVer = stringSemVer.IncrementVersion(incrementSettings, majorMinorValue);
                 // This runs before the write, so a one-time patch reset is consumed even if the
                 // new value equals the old one.
@@ -379,7 +380,7 @@ namespace BrineRio.AutomaticVersions
 
                 if (currentVersion.Build == null)
                 {
-                    if (settings.Build != IncrementType.None || settings.Build != IncrementType.Increment)
+                    if (settings.Build != IncrementType.None)
                     {
                         WriteWarning(filePath, lineNumber, column, "Cannot increment Build number because it does not exist.");
                     }
@@ -387,7 +388,7 @@ namespace BrineRio.AutomaticVersions
 
                 if (currentVersion.Revision == null)
                 {
-                    if (settings.Revision != IncrementType.None || settings.Revision != IncrementType.Increment)
+                    if (settings.Revision != IncrementType.None)
                     {
                         WriteWarning(filePath, lineNumber, column, "Cannot increment Revision number because it does not exist.");
                     }
@@ -448,8 +449,8 @@ namespace BrineRio.AutomaticVersions
                     WriteNewVersion(filePath, "[assembly: AssemblyInformationalVersion(\"" + newVersion.ToSemVer1String() + "\")]");
                 }
 
-                // A one-time patch reset is turned into ResetNoChanges and stored back to the
-                // project, so the reset happens only on this build.
+                // A one-time patch increment is turned into NoneWithAutoReset and stored back to the
+                // project, so the increment happens only on this build.
                 ResetPatchVersionIfIncrementOnce(project, settings, Resources.AssemblyInfoVersionSemVerSettings);
 
                 if (shouldWriteLog && !currentVersion.Equals(newVersion))
@@ -476,21 +477,21 @@ namespace BrineRio.AutomaticVersions
         }
 
         /// <summary>
-        /// Turns ResetOnce into ResetNoChanges both in memory and in the project property named by
+        /// Turns IncrementOnce into NoneWithAutoReset both in memory and in the project property named by
         /// versionRulesToUpdate, scoped to the active configuration.
         /// </summary>
         private void ResetPatchVersionIfIncrementOnce(Project project, SemVerIncrementSettings incrementSettings, string versionRulesToUpdate)
         {
             // if the patch needs to be reset
-            if (incrementSettings.Patch == PatchType.ResetOnce)
+            if (incrementSettings.Patch == PatchType.IncrementOnce)
             {
                 // need to update the settings in the project as well.
-                incrementSettings.Patch = PatchType.ResetNoChanges;
+                incrementSettings.Patch = PatchType.NoneWithAutoReset;
                 var propStorage = project.GetBuildPropertyStorage();
                 propStorage.SetOrRemoveProperty(
                     versionRulesToUpdate,
                     value: incrementSettings.ToString(),
-                    configurationName : project.ConfigurationManager.ActiveConfiguration.ConfigurationName);
+                    configuration : project.ConfigurationManager.ActiveConfiguration.ConfigurationName);
             }
         }
 

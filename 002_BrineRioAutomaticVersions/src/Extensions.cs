@@ -11,6 +11,7 @@ using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using BrineRio.VisualStudio;
+using Debugger = System.Diagnostics.Debugger;
 
 namespace BrineRio.AutomaticVersions
 {
@@ -169,7 +170,7 @@ namespace BrineRio.AutomaticVersions
             {
                 if (variableName.ToString() == varName)
                 {
-                    var variableValue = (string)globals.get_VariableValue(varName);
+                    var variableValue = (string)globals[varName];
                     // A stored value of empty or whitespace text is returned as null.
                     return variableValue.TextOrNull();
                 }
@@ -208,7 +209,7 @@ namespace BrineRio.AutomaticVersions
 
         public static void SetGlobalVariable(this Globals globals, string varName, string value)
         {
-            globals.set_VariableValue(varName, value);
+            globals[varName] = value;
             // Marking the variable persistent makes it saved with the solution.
             globals.set_VariablePersists(varName, true);
         }
@@ -331,9 +332,8 @@ To fix this issue you should edit your project file manually (csproj or vbproj) 
             }
             else
             {
-                // The existence check reads the unconditional property, while removal targets the
-                // resolved configuration.
-                if (storage.GetPropertyValueOrNull(propertyName) != null)
+                // The existence check and the removal both target the resolved configuration.
+                if (storage.GetPropertyValueOrNull(propertyName, configuration, platform) != null)
                 {
                     var resolvedConfiguration = ResolveConfiguration(configuration, platform);
                     var type = (uint)_PersistStorageType.PST_PROJECT_FILE;
@@ -347,7 +347,7 @@ To fix this issue you should edit your project file manually (csproj or vbproj) 
         /// platform and active platform "Any CPU" gives "Release|Any CPU"; both empty gives an
         /// empty string meaning unconditional.
         /// </summary>
-        public static string ResolveConfiguration(string configuration, string platform)
+        public static string ResolveConfiguration(this string configuration, string platform)
         {
             var result = string.Empty;
             var current = (SolutionConfiguration2)IdeContext.DTE.Solution.SolutionBuild.ActiveConfiguration;

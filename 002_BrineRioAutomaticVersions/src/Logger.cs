@@ -118,9 +118,9 @@ namespace BrineRio.AutomaticVersions
         {
             try
             {
-                // ShouldLogVerbose always returns false, so formatted events from WriteEvent are
-                // never written.
-                if (ShouldLogVerbose())
+                // Only verbose events are gated by ShouldLogVerbose; errors, warnings and other
+                // events are always written.
+                if (type != TraceEventType.Verbose || ShouldLogVerbose())
                 {
                     TraceSource.TraceEvent(type, 0, message, args);
                     TraceSource.Flush();

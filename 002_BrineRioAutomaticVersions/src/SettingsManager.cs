@@ -207,14 +207,12 @@ namespace BrineRio.AutomaticVersions
             }
 
             /// <summary>
-            /// The hashes use the case-sensitive string hash, so keys differing only in case,
-            /// though equal, usually land in different buckets and fail to match in dictionary
-            /// lookups.
+            /// The hashes ignore case like Equals, so keys differing only in case match.
             /// </summary>
             public override int GetHashCode()
             {
-                var configurationHashCode = (Configuration ?? string.Empty).GetHashCode();
-                var platformHashCode = (Platform ?? string.Empty).GetHashCode();
+                var configurationHashCode = StringComparer.OrdinalIgnoreCase.GetHashCode(Configuration ?? string.Empty);
+                var platformHashCode = StringComparer.OrdinalIgnoreCase.GetHashCode(Platform ?? string.Empty);
                 var projectIDGuidHashCode = ProjectID.GetHashCode();
                 return BrineRio.Utilities.CombineHashCodes(configurationHashCode, platformHashCode, projectIDGuidHashCode);
             }

@@ -3,8 +3,8 @@ namespace BrineRio.AutomaticVersions
     public static class BuildCommandTypeHelperExtensions
     {
         /// <summary>
-        /// Only the major and minor commands target a single part. Every other command returns
-        /// null.
+        /// The major, minor, build and revision commands target a single part. The plain project
+        /// and solution commands return null.
         /// </summary>
         public static VersionUnitType? GetVersionUnitType(this BuildCommandType buildCommandType)
         {
@@ -16,6 +16,12 @@ namespace BrineRio.AutomaticVersions
                 case BuildCommandType.ProjectMinorVersion:
                 case BuildCommandType.SolutionMinorVersion:
                     return VersionUnitType.Minor;
+                case BuildCommandType.ProjectBuildVersion:
+                case BuildCommandType.SolutionBuildVersion:
+                    return VersionUnitType.Build;
+                case BuildCommandType.ProjectRevisionVersion:
+                case BuildCommandType.SolutionRevisionVersion:
+                    return VersionUnitType.Revision;
                 default:
                     return null;
             }

@@ -1,4 +1,3 @@
-using BrineRio.Utilities;
 using System;
 using System.ComponentModel;
 using System.Linq;
@@ -57,9 +56,8 @@ namespace BrineRio.AutomaticVersions
 
 		/// <summary>
 		/// Writes the backing fields directly, so no PropertyChanged events are raised. Reading
-		/// other's version settings creates defaults on it if they were unset. The three
-		/// VersionSettings values are copied; the two SemVer settings are stored as the same
-		/// instances as on other.
+		/// other's version settings creates defaults on it if they were unset. The version and
+		/// SemVer settings are all copied.
 		/// </summary>
 		public virtual void CopyFrom(IncrementSettings other)
 		{
@@ -321,7 +319,7 @@ namespace BrineRio.AutomaticVersions
 		}
 
 		/// <summary>
-		/// Package and SemVer settings are not considered here.
+		/// The package version counts; the SemVer rule settings themselves are not considered.
 		/// </summary>
 		public virtual bool HasValue
 		{
@@ -330,6 +328,7 @@ namespace BrineRio.AutomaticVersions
 				return UpdateAssemblyVersion ||
 					UpdateAssemblyFileVersion ||
 					UpdateAssemblyInfoVersion ||
+					UpdatePackageVersion ||
 					AssemblyVersionSettings.HasValue ||
 					AssemblyFileVersionSettings.HasValue ||
 					AssemblyInfoVersionSettings.HasValue;
@@ -398,12 +397,11 @@ namespace BrineRio.AutomaticVersions
 		}
 
 		/// <summary>
-		/// Unlike the version settings, the given instance itself is kept, so edits through the
-		/// caller's reference are reported here too.
+		/// Stores a copy, like the version settings, so the caller's instance is not shared.
 		/// </summary>
 		protected void SetAssemblyInfoVersionSemVerSettings(SemVerIncrementSettings value)
 		{
-			this._AssemblyInfoVersionSemVerSettings = value != null ? value : null;
+			this._AssemblyInfoVersionSemVerSettings = value != null ? new SemVerIncrementSettings(value) : null;
 			if (this._AssemblyInfoVersionSemVerSettings != null)
 			{
 				this._AssemblyInfoVersionSemVerSettings.PropertyChanged += (sender, e) =>
@@ -430,11 +428,11 @@ namespace BrineRio.AutomaticVersions
         }
 
         /// <summary>
-        /// Keeps the given instance, not a copy. A handler is added to it on each call.
+        /// Stores a copy, so the caller's instance is not shared.
         /// </summary>
         protected void SetPackageVersionSettings(SemVerIncrementSettings value)
         {
-            this._PackageVersionSettings = value;
+            this._PackageVersionSettings = value != null ? new SemVerIncrementSettings(value) : null;
             if (this._PackageVersionSettings != null)
             {
                 this._PackageVersionSettings.PropertyChanged += (sender, e) =>

@@ -99,9 +99,8 @@ namespace BrineRio.AutomaticVersions
             for (int lineNo = 0; lineNo < newLine.Length; lineNo++)
             {
                 int length = newLine[lineNo].Length;
-                // The comparison with index is strict on both sides, so an index at the very first
-                // character of a line does not qualify.
-                if (i + length > index && i < index)
+                // An index from the line's first character up to its last one qualifies.
+                if (i + length > index && i <= index)
                 {
                     line = lineNo;
                     column = index - i;
@@ -174,7 +173,7 @@ namespace BrineRio.AutomaticVersions
 
 		/// <summary>
 		/// Reports an on-demand request only for the part a targeted build command names. A command
-		/// with no unit (GetVersionUnitType returns null) blocks on-demand increments for every
+		/// with no unit (GetVersionUnitType returns null) allows on-demand increments for every
 		/// part.
 		/// </summary>
 		private bool IsOnDemandRequest(bool isNewVersion, VersionUnitType subNumber, BuildCommandType? buildCommandType)
@@ -182,7 +181,8 @@ namespace BrineRio.AutomaticVersions
 			if(!isNewVersion)
 				return isNewVersion;
 			//Don't allow other sub-elements to increment if a specific button is pressed for a particular version
-			if (buildCommandType != null && buildCommandType.Value.GetVersionUnitType() != subNumber)
+			var commandUnit = buildCommandType?.GetVersionUnitType();
+			if (commandUnit != null && commandUnit != subNumber)
 				return false;
 
 			return true;
@@ -252,9 +252,8 @@ namespace BrineRio.AutomaticVersions
 					newValue = (1 + (IncrementDateTime.Month - 1) / 3).ToString();
 					break;
 				case IncrementType.DeltaDayStamp:
-					// Whole days since the start of 2000, rounded by the F0 format rather than
-					// truncated.
-					newValue = ((IncrementDateTime - new DateTime(2000, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalDays).ToString("F0");
+					// Whole days since the start of 2000, truncated.
+					newValue = ((int)(IncrementDateTime - new DateTime(2000, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalDays).ToString();
 					break;
 				case IncrementType.HalfOfSecondsSinceMidnight:
 					DateTime midnight = new DateTime(IncrementDateTime.Year, IncrementDateTime.Month, IncrementDateTime.Day, 0, 0, 0, DateTimeKind.Utc);
@@ -299,6 +298,14 @@ namespace BrineRio.AutomaticVersions
 				case BuildCommandType.SolutionMinorVersion:
 				case BuildCommandType.ProjectMinorVersion:
 					return subNumber != VersionUnitType.Minor;
+
+				case BuildCommandType.SolutionBuildVersion:
+				case BuildCommandType.ProjectBuildVersion:
+					return subNumber != VersionUnitType.Build;
+
+				case BuildCommandType.SolutionRevisionVersion:
+				case BuildCommandType.ProjectRevisionVersion:
+					return subNumber != VersionUnitType.Revision;
 
 				default:
 					return false;

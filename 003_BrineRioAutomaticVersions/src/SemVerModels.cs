@@ -13,7 +13,8 @@ namespace BrineRio.AutomaticVersions
         [DisplayName("Semantic Version v1.0.0")]
             SemVer1,
         [DisplayName("Semantic Version v2.0.0")]
-            SemVer2
+            SemVer2,
+            Random
     }
 
     public enum VersionUnitType { Major, Minor, Build, Revision }
@@ -207,10 +208,9 @@ namespace BrineRio.AutomaticVersions
                         if (Patch == PatchType.Increment || Patch == PatchType.IncrementWithAutoReset)
                             Patch = PatchType.IncrementOnce;
 
-                    // Clearing a pre-release always resets Patch to IncrementWithAutoReset. This
-                    // runs before _PreRelease is assigned, so the Patch setter re-enters this
-                    // setter and PropertyChanged for PreRelease is raised twice.
-                    if (value == PreReleaseType.None)
+                    // Clearing a pre-release undoes what turning it on did: IncrementOnce goes back
+                    // to IncrementWithAutoReset. Other patch rules are kept.
+                    if (value == PreReleaseType.None && Patch == PatchType.IncrementOnce)
                         Patch = PatchType.IncrementWithAutoReset;
 
                     _PreRelease = value;
@@ -251,7 +251,7 @@ namespace BrineRio.AutomaticVersions
         }
     }
 
-    public enum SettingsLevel { GlobalLevel, SolutionLevel, ProjectLevel }
+    public enum SettingsLevel { GlobalSettings, SolutionSettings, ProjectSettings }
 
     public enum BuildCommandType
     {
@@ -260,15 +260,19 @@ namespace BrineRio.AutomaticVersions
         ProjectMinorVersion = 2,
         SolutionVersion = 3,
         SolutionMajorVersion = 4,
-        SolutionMinorVersion = 5
+        SolutionMinorVersion = 5,
+        ProjectBuildVersion = 6,
+        ProjectRevisionVersion = 7,
+        SolutionBuildVersion = 8,
+        SolutionRevisionVersion = 9
     }
 
     public enum PrimaryVersionType
     {
         None,
-        AssemblyVersionAttribute,
-        AssemblyFileVersionAttribute,
-        AssemblyInfoVersionAttribute
+        AssemblyVersion,
+        AssemblyFileVersion,
+        AssemblyInformationalVersion
     }
 
     public class VersionSettings : INotifyPropertyChanged
@@ -906,12 +910,12 @@ namespace BrineRio.AutomaticVersions
         /// <summary>
         /// Returns true for an empty string, since All over no characters is true.
         /// </summary>
-        public static bool IsNumber(string value)
+        public static bool IsNumber(this string value)
         {
             return value.All(c => char.IsNumber(c));
         }
 
-        public static string TextOrNull(string value)
+        public static string TextOrNull(this string value)
         {
             return string.IsNullOrWhiteSpace(value) ? null : value;
         }
@@ -963,9 +967,9 @@ namespace BrineRio.AutomaticVersions
                 System.IO.Path.HasExtension(rootPath) ? System.IO.Path.GetDirectoryName(rootPath) : rootPath);
 
             // When rootPath is a folder with no trailing separator, the relative path starts with
-            // that folder's name, which is swapped for ".". Root C:\src\App and target
-            // C:\src\App\Lib\a.cs give "App\Lib\a.cs", then ".\Lib\a.cs".
-            if (uri.StartsWith(root))
+            // that folder's name and a separator, which are swapped for ".\". Root C:\src\App and
+            // target C:\src\App\Lib\a.cs give "App\Lib\a.cs", then ".\Lib\a.cs".
+            if (uri.StartsWith(root + System.IO.Path.DirectorySeparatorChar))
                 uri = "." + uri.Substring(root.Length);
 
             return uri;

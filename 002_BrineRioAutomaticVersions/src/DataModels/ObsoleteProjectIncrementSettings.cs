@@ -1,6 +1,5 @@
 using EnvDTE;
 using Microsoft.VisualStudio.Shell.Interop;
-using BrineRio.VisualStudio.Utilities;
 using System;
 
 namespace BrineRio.AutomaticVersions.DataModels

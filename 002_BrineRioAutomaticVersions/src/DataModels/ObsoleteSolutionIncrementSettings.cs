@@ -1,6 +1,5 @@
 using EnvDTE;
 using EnvDTE80;
-using BrineRio.VisualStudio.Utilities;
 using System;
 
 namespace BrineRio.AutomaticVersions.DataModels

@@ -129,15 +129,15 @@ namespace BrineRio.AutomaticVersions.DataModels
         }
 
         /// <summary>
-        /// resetValues asks SettingsManager for the default-settings-file values, using
-        /// ReadValuesType.DefaultSettingsFile in place of 0. On the build-storage path the flag has
+        /// resetValues asks SettingsManager for the values as loaded (ValueType.OriginalValue)
+        /// in place of the current ones. On the build-storage path the flag has
         /// no effect, because the project properties are simply read again.
         /// </summary>
         private void LoadSettings(bool resetValues)
         {
             if (!HasBuildPropertyStorage)
             {
-                IncrementSettings settings = SettingsManager.Get(this.Project.GetProjectID(), Configuration, Platform, resetValues ? ReadValuesType.DefaultSettingsFile : 0);
+                IncrementSettings settings = SettingsManager.Get(this.Project.GetProjectID(), Configuration, Platform, resetValues ? ValueType.OriginalValue : 0);
                 // If SettingsManager returns null, the current values stay unchanged.
                 if (!ReferenceEquals(settings, null))
                 {

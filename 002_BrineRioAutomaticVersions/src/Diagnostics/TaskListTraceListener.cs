@@ -5,7 +5,6 @@ using System.Windows.Forms;
 using EnvDTE80;
 using Microsoft.VisualStudio.Shell;
 using Microsoft.VisualStudio.Shell.Interop;
-using BrineRio.Utilities;
 using BrineRio.VisualStudio;
 
 namespace BrineRio.AutomaticVersions.Diagnostics

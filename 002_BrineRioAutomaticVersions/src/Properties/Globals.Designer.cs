@@ -90,9 +90,9 @@ namespace BrineRio.AutomaticVersions.Properties {
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("None")]
-        public global::BrineRio.AutomaticVersions.DataModels.PrimaryVersionType PrimaryVersionType {
+        public global::BrineRio.AutomaticVersions.PrimaryVersionType PrimaryVersionType {
             get {
-                return ((global::BrineRio.AutomaticVersions.DataModels.PrimaryVersionType)(this["PrimaryVersionType"]));
+                return ((global::BrineRio.AutomaticVersions.PrimaryVersionType)(this["PrimaryVersionType"]));
             }
             set {
                 this["PrimaryVersionType"] = value;
@@ -210,9 +210,9 @@ namespace BrineRio.AutomaticVersions.Properties {
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("None")]
-        public global::BrineRio.AutomaticVersions.DataModels.MajorMinorType MajorMinor {
+        public global::BrineRio.AutomaticVersions.MajorMinorType MajorMinor {
             get {
-                return ((global::BrineRio.AutomaticVersions.DataModels.MajorMinorType)(this["MajorMinor"]));
+                return ((global::BrineRio.AutomaticVersions.MajorMinorType)(this["MajorMinor"]));
             }
             set {
                 this["MajorMinor"] = value;
@@ -222,9 +222,9 @@ namespace BrineRio.AutomaticVersions.Properties {
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("None")]
-        public global::BrineRio.AutomaticVersions.DataModels.PatchType Patch {
+        public global::BrineRio.AutomaticVersions.PatchType Patch {
             get {
-                return ((global::BrineRio.AutomaticVersions.DataModels.PatchType)(this["Patch"]));
+                return ((global::BrineRio.AutomaticVersions.PatchType)(this["Patch"]));
             }
             set {
                 this["Patch"] = value;
@@ -246,9 +246,9 @@ namespace BrineRio.AutomaticVersions.Properties {
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("None")]
-        public global::BrineRio.AutomaticVersions.DataModels.PreReleaseType PreRelease {
+        public global::BrineRio.AutomaticVersions.PreReleaseType PreRelease {
             get {
-                return ((global::BrineRio.AutomaticVersions.DataModels.PreReleaseType)(this["PreRelease"]));
+                return ((global::BrineRio.AutomaticVersions.PreReleaseType)(this["PreRelease"]));
             }
             set {
                 this["PreRelease"] = value;
@@ -258,9 +258,9 @@ namespace BrineRio.AutomaticVersions.Properties {
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("SettingsVersion")]
-        public global::BrineRio.AutomaticVersions.DataModels.VersionType AssemblyInfoVersionType {
+        public global::BrineRio.AutomaticVersions.VersionType AssemblyInfoVersionType {
             get {
-                return ((global::BrineRio.AutomaticVersions.DataModels.VersionType)(this["AssemblyInfoVersionType"]));
+                return ((global::BrineRio.AutomaticVersions.VersionType)(this["AssemblyInfoVersionType"]));
             }
             set {
                 this["AssemblyInfoVersionType"] = value;
@@ -270,9 +270,9 @@ namespace BrineRio.AutomaticVersions.Properties {
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("None")]
-        public global::BrineRio.AutomaticVersions.DataModels.WindowsApplicationVersionType InheritWinAppVersionFrom {
+        public global::BrineRio.AutomaticVersions.WindowsApplicationVersionType InheritWinAppVersionFrom {
             get {
-                return ((global::BrineRio.AutomaticVersions.DataModels.WindowsApplicationVersionType)(this["InheritWinAppVersionFrom"]));
+                return ((global::BrineRio.AutomaticVersions.WindowsApplicationVersionType)(this["InheritWinAppVersionFrom"]));
             }
             set {
                 this["InheritWinAppVersionFrom"] = value;
@@ -281,9 +281,9 @@ namespace BrineRio.AutomaticVersions.Properties {
         
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        public global::BrineRio.AutomaticVersions.DataModels.VersionSettings AssemblyVersionSettings {
+        public global::BrineRio.AutomaticVersions.VersionSettings AssemblyVersionSettings {
             get {
-                return ((global::BrineRio.AutomaticVersions.DataModels.VersionSettings)(this["AssemblyVersionSettings"]));
+                return ((global::BrineRio.AutomaticVersions.VersionSettings)(this["AssemblyVersionSettings"]));
             }
             set {
                 this["AssemblyVersionSettings"] = value;
@@ -292,9 +292,9 @@ namespace BrineRio.AutomaticVersions.Properties {
         
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        public global::BrineRio.AutomaticVersions.DataModels.VersionSettings AssemblyFileVersionSettings {
+        public global::BrineRio.AutomaticVersions.VersionSettings AssemblyFileVersionSettings {
             get {
-                return ((global::BrineRio.AutomaticVersions.DataModels.VersionSettings)(this["AssemblyFileVersionSettings"]));
+                return ((global::BrineRio.AutomaticVersions.VersionSettings)(this["AssemblyFileVersionSettings"]));
             }
             set {
                 this["AssemblyFileVersionSettings"] = value;
@@ -303,9 +303,9 @@ namespace BrineRio.AutomaticVersions.Properties {
         
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        public global::BrineRio.AutomaticVersions.DataModels.VersionSettings AssemblyInfoVersionSettings {
+        public global::BrineRio.AutomaticVersions.VersionSettings AssemblyInfoVersionSettings {
             get {
-                return ((global::BrineRio.AutomaticVersions.DataModels.VersionSettings)(this["AssemblyInfoVersionSettings"]));
+                return ((global::BrineRio.AutomaticVersions.VersionSettings)(this["AssemblyInfoVersionSettings"]));
             }
             set {
                 this["AssemblyInfoVersionSettings"] = value;
@@ -314,9 +314,9 @@ namespace BrineRio.AutomaticVersions.Properties {
         
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        public global::BrineRio.AutomaticVersions.DataModels.SemVerIncrementSettings AssemblyInfoVersionSemVerSettings {
+        public global::BrineRio.AutomaticVersions.SemVerIncrementSettings AssemblyInfoVersionSemVerSettings {
             get {
-                return ((global::BrineRio.AutomaticVersions.DataModels.SemVerIncrementSettings)(this["AssemblyInfoVersionSemVerSettings"]));
+                return ((global::BrineRio.AutomaticVersions.SemVerIncrementSettings)(this["AssemblyInfoVersionSemVerSettings"]));
             }
             set {
                 this["AssemblyInfoVersionSemVerSettings"] = value;
@@ -325,9 +325,9 @@ namespace BrineRio.AutomaticVersions.Properties {
         
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        public global::BrineRio.AutomaticVersions.DataModels.SemVerIncrementSettings PackageVersionSettings {
+        public global::BrineRio.AutomaticVersions.SemVerIncrementSettings PackageVersionSettings {
             get {
-                return ((global::BrineRio.AutomaticVersions.DataModels.SemVerIncrementSettings)(this["PackageVersionSettings"]));
+                return ((global::BrineRio.AutomaticVersions.SemVerIncrementSettings)(this["PackageVersionSettings"]));
             }
             set {
                 this["PackageVersionSettings"] = value;

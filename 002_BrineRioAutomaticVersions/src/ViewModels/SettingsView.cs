@@ -11,7 +11,6 @@ namespace BrineRio.AutomaticVersions.ViewModels
     using Microsoft.VisualStudio.Shell;
     using Microsoft.VisualStudio.Shell.Interop;
     using Integration;
-    using Utilities;
 
     /// <summary>
     /// View model for the settings screen: the selected item is either the global entry, the
@@ -57,7 +56,7 @@ namespace BrineRio.AutomaticVersions.ViewModels
         /// The assembly-info selector is shown only while that format resolves to the AssemblyInfo
         /// source, including the fallback to the first option.
         /// </summary>
-        public bool AssemblyInfoVersionSelectorVisible { get { return SelectedAssemblyInfoVersionFormat.EnumItem == IncrementSettingsSourceType.AssemblyInfo; } }
+        public bool AssemblyInfoVersionSelectorVisible { get { return SelectedAssemblyInfoVersionFormat.EnumItem == IncrementSettingsSourceType.CustomSemanticVersion1; } }
 
         public IEnumerable<ProjectWrapper> Projects
         {
@@ -138,7 +137,7 @@ namespace BrineRio.AutomaticVersions.ViewModels
                             // The selected item is treated as a project unique name here; a name
                             // that resolves to no hierarchy would fail on GetProject.
                             _Solution.GetProjectOfUniqueName(_SelectedItem, out myIVsHierarchy);
-                            foreach (string item in myIVsHierarchy.GetProject().ConfigurationManager.ConfigurationRowNames)
+                            foreach (string item in (object[])myIVsHierarchy.GetProject().ConfigurationManager.ConfigurationRowNames)
                             {
                                 if (!_Configurations.ContainsKey(item))
                                 {
@@ -220,7 +219,7 @@ namespace BrineRio.AutomaticVersions.ViewModels
                         {
                             IVsHierarchy myIVsHierarchy;
                             _Solution.GetProjectOfUniqueName(_SelectedItem, out myIVsHierarchy);
-                            foreach (string item in myIVsHierarchy.GetProject().ConfigurationManager.PlatformNames)
+                            foreach (string item in (object[])myIVsHierarchy.GetProject().ConfigurationManager.PlatformNames)
                             {
                                 if (!_Platforms.ContainsKey(item))
                                 {
@@ -674,7 +673,7 @@ namespace BrineRio.AutomaticVersions.ViewModels
             AssmeblyFileVersionFormatOptions = GetAssemblyVersionFormatOptions(settingsLevel);
             AssemblyInfoVersionFormatOptions = GetAssemblyInfoFormatOptions(settingsLevel);
             // Package version can only be disabled or taken from the assembly info value.
-            PackageVersionFormatOptions = AllFormatOptions.Where(q => q.EnumItem == IncrementSettingsSourceType.Disabled || q.EnumItem == IncrementSettingsSourceType.AssemblyInfo);
+            PackageVersionFormatOptions = AllFormatOptions.Where(q => q.EnumItem == IncrementSettingsSourceType.None || q.EnumItem == IncrementSettingsSourceType.CustomSemanticVersion1);
 
             OnPropertyChanged("AssemblyVersionFormatOptions");
             OnPropertyChanged("AssmeblyFileVersionFormatOptions");
@@ -686,7 +685,7 @@ namespace BrineRio.AutomaticVersions.ViewModels
         private IEnumerable<IncrementSettingsSource> GetAssemblyInfoFormatOptions(SettingsLevel settingsLevel)
         {
             var retval = GetAssemblyVersionFormatOptions(settingsLevel).ToList();
-            retval.Add(AllFormatOptions.Single(q => q.EnumItem == IncrementSettingsSourceType.AssemblyInfo));
+            retval.Add(AllFormatOptions.Single(q => q.EnumItem == IncrementSettingsSourceType.CustomSemanticVersion1));
             // Options are sorted by Value so the order does not depend on which were added first.
             return retval.OrderBy(o => o.Value);
         }
@@ -714,20 +713,20 @@ namespace BrineRio.AutomaticVersions.ViewModels
 
             // Ignore is always offered; the second choice depends on whether the item is the
             // configuration-free parent and on the level.
-            retval.Add(AllFormatOptions.Single(q => q.EnumItem == IncrementSettingsSourceType.Ignore));
+            retval.Add(AllFormatOptions.Single(q => q.EnumItem == IncrementSettingsSourceType.CustomSystemVersion));
 
             if (IsParentItem)
             {
                 switch (settingsLevel)
                 {
                     case SettingsLevel.GlobalSettings:
-                        retval.Add(AllFormatOptions.Single(q => q.EnumItem == IncrementSettingsSourceType.Disabled));
+                        retval.Add(AllFormatOptions.Single(q => q.EnumItem == IncrementSettingsSourceType.None));
                         break;
                     case SettingsLevel.SolutionSettings:
-                        retval.Add(AllFormatOptions.Single(q => q.EnumItem == IncrementSettingsSourceType.Specified));
+                        retval.Add(AllFormatOptions.Single(q => q.EnumItem == IncrementSettingsSourceType.InheritGlobal));
                         break;
                     case SettingsLevel.ProjectSettings:
-                        retval.Add(AllFormatOptions.Single(q => q.EnumItem == IncrementSettingsSourceType.Inherited));
+                        retval.Add(AllFormatOptions.Single(q => q.EnumItem == IncrementSettingsSourceType.InheritSolution));
                         break;
                     default:
                         break;
@@ -737,7 +736,7 @@ namespace BrineRio.AutomaticVersions.ViewModels
             {
                 // A specific configuration or platform can inherit from its parent item's
                 // settings.
-                retval.Add(AllFormatOptions.Single(q => q.EnumItem == IncrementSettingsSourceType.InheritedFromParent));
+                retval.Add(AllFormatOptions.Single(q => q.EnumItem == IncrementSettingsSourceType.InheritParent));
             }
 
             return retval.OrderBy(o => o.Value);

@@ -9,7 +9,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using BrineRio.AutomaticVersions.Integration;
 using BrineRio.AutomaticVersions.ViewModels;
-using BrineRio.Utilities;
 
 namespace BrineRio.AutomaticVersions.Windows
 {
@@ -250,7 +249,7 @@ namespace BrineRio.AutomaticVersions.Windows
                 }
                 WinAppVersionSettingsSection.Visibility = ViewModel.IsOutputWinExe ? Visibility.Visible : Visibility.Collapsed;
             }
-            ResetSourceTypeComboBoxes(SettingsLevel.ProjectLevelSettings);
+            ResetSourceTypeComboBoxes(SettingsLevel.ProjectSettings);
         }
 
         private void GlobalItem_Selected(object sender, RoutedEventArgs e)
@@ -277,7 +276,7 @@ namespace BrineRio.AutomaticVersions.Windows
 
             // Must follow LoadGlobalSettings because the combo boxes take their selected formats
             // from the loaded settings.
-            ResetSourceTypeComboBoxes(SettingsLevel.DefaultSettings);
+            ResetSourceTypeComboBoxes(SettingsLevel.GlobalSettings);
         }
 
         private void SolutionItem_Selected(object sender, RoutedEventArgs e)
@@ -302,7 +301,7 @@ namespace BrineRio.AutomaticVersions.Windows
 
             ViewModel.LoadSolutionSettings(true);
 
-            ResetSourceTypeComboBoxes(SettingsLevel.SolutionLevelSettings);
+            ResetSourceTypeComboBoxes(SettingsLevel.SolutionSettings);
         }
 
         #endregion
