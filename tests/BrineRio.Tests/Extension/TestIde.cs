@@ -48,3 +48,24 @@ namespace BrineRio.Tests.Extension
         public override void WriteLine(string message) { }
     }
 }
+
+namespace BrineRio.Tests.Extension
+{
+    /// <summary>
+    /// A property bag kept in a dictionary, as the solution file keeps the package's section.
+    /// </summary>
+    internal class DictionaryPropertyBag : Microsoft.VisualStudio.OLE.Interop.IPropertyBag
+    {
+        public readonly Dictionary<string, object> Values = new Dictionary<string, object>();
+
+        public void Read(string pszPropName, out object pVar, Microsoft.VisualStudio.OLE.Interop.IErrorLog pErrorLog, uint VARTYPE, object pUnkObj)
+        {
+            Values.TryGetValue(pszPropName, out pVar);
+        }
+
+        public void Write(string pszPropName, ref object pVar)
+        {
+            Values[pszPropName] = pVar;
+        }
+    }
+}
