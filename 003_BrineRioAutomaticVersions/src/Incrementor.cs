@@ -198,7 +198,7 @@ namespace BrineRio.AutomaticVersions
 				return null;
 
 			isNewVersionRequest = IsOnDemandRequest(isNewVersionRequest, subNumber, buildCommandType);
-			// A targeted major or minor command leaves other parts unchanged. Reset types still
+			// A targeted part command leaves the other parts unchanged. Reset types still
 			// run so they can zero parts after the one that was raised.
 			if (SkipIncrementValue(subNumber, buildCommandType) && !IsResetType(type))                      //If on demand and not right sub-type then skip
 				return value;
