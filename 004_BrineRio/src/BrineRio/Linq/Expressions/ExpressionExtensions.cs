@@ -28,7 +28,7 @@ namespace BrineRio.Linq.Expressions
         public static Expression<Func<T, bool>> WrapStaticMethodCall<T, TField>(this Expression<Func<T, TField>> selector, MethodInfo method, int argumentPosition, params object[] arguments)
         {
             var parameters = method.GetParameters();
-            var values = arguments.Cast<object>().ToList();
+            var values = arguments.ToList();
             values.Insert(argumentPosition, selector.Body);
             var call = Expression.Call(method, values.Select((a, i) =>
                 a as Expression ?? Expression.Constant(a, parameters[i].ParameterType)));

@@ -34,24 +34,18 @@ namespace BrineRio.Linq.Expressions
         }
 
         /// <summary>
-        /// Reads a field or property value by name from the type (or its base types); static
-        /// when instance is null. Gives null when no such member exists.
+        /// Reads a field or property value by name from the type; static when instance is null.
+        /// Gives null when no such member exists.
         /// </summary>
         public static object GetAttributeValue(Type type, string member, object instance, BindingFlags flags)
         {
             flags |= BindingFlags.Public | BindingFlags.NonPublic;
-            for (Type current = type; current != null; current = current.BaseType)
-            {
-                FieldInfo field = current.GetField(member, flags);
-                if (field != null)
-                    return field.GetValue(instance);
+            FieldInfo field = type.GetField(member, flags);
+            if (field != null)
+                return field.GetValue(instance);
 
-                PropertyInfo property = current.GetProperty(member, flags);
-                if (property != null)
-                    return property.GetValue(instance, null);
-            }
-
-            return null;
+            PropertyInfo property = type.GetProperty(member, flags);
+            return property != null ? property.GetValue(instance, null) : null;
         }
 
         protected override Expression VisitMember(MemberExpression node)
