@@ -916,7 +916,7 @@ namespace BrineRio.AutomaticVersions
         public int OnAfterBackgroundSolutionLoadComplete()
         {
             // Listeners are created once loading completes. Log output from then on reaches the
-            // task list and status bar.
+            // task list, the status bar and the output panes.
             InitializeTraceListeners();
             return VSConstants.S_OK;
         }

@@ -355,9 +355,9 @@ namespace BrineRio.AutomaticVersions
                     WriteVersion(filePath, match.Value, textToReplace, isPrimaryVersion);
                     return true;
                 }
-                // If there is no match of AssemblyVersion class; add default AssemblyVersion class and update it.
+                // If the attribute is missing, append it with a default version raised by the settings.
                 var defaultVersion = IncrementStringVersion(new StringVersion("0.0.0.0"), settings, isNewVersion, buildCommandType);
-                WriteNewDTEVersion(filePath, defaultVersion.ToString());
+                WriteNewDTEVersion(filePath, AssemblyAttributeText(filePath, typeof(T).Name.Replace("Attribute", ""), defaultVersion.ToString()));
             }
             catch { }
 
@@ -446,7 +446,7 @@ namespace BrineRio.AutomaticVersions
                 }
                 else
                 {
-                    WriteNewVersion(filePath, "[assembly: AssemblyInformationalVersion(\"" + newVersion.ToSemVer1String() + "\")]");
+                    WriteNewVersion(filePath, AssemblyAttributeText(filePath, typeof(T).Name.Replace("Attribute", ""), newVersion.ToSemVer1String()));
                 }
 
                 // A one-time patch increment is turned into NoneWithAutoReset and stored back to the
@@ -801,18 +801,27 @@ namespace BrineRio.AutomaticVersions
         }
 
         /// <summary>
-        /// Appends an AssemblyVersion attribute on a new line, unless one already starts a line.
-        /// That keeps repeated calls from adding duplicates.
+        /// The assembly attribute in the file's own form: VB for .vb files, C# otherwise.
+        /// </summary>
+        private static string AssemblyAttributeText(string filePath, string attributeName, string version)
+        {
+            string format = string.Equals(Path.GetExtension(filePath), ".vb", StringComparison.OrdinalIgnoreCase) ? "<Assembly: {0}(\"{1}\")>" : "[assembly: {0}(\"{1}\")]";
+            return string.Format(format, attributeName, version);
+        }
+
+        /// <summary>
+        /// Appends an assembly attribute on a new line, unless the same attribute already starts a
+        /// line. That keeps repeated calls from adding duplicates.
         /// </summary>
         protected void WriteNewDTEVersion(string filePath, string textToAdd)
         {
             string content = File.ReadAllText(filePath);
 
             // insert at bottom of file - Line Break + attribute.
-            if (content.Contains(Environment.NewLine + @"[assembly: AssemblyVersion("))
+            if (content.Contains(Environment.NewLine + textToAdd.Substring(0, textToAdd.IndexOf('(') + 1)))
                 return;
 
-            File.WriteAllText(filePath, content + Environment.NewLine + @"[assembly: AssemblyVersion(""" + textToAdd + @""")]");
+            File.WriteAllText(filePath, content + Environment.NewLine + textToAdd);
         }
     }
 }

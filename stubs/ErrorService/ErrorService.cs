@@ -6,6 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.Configuration;
 using System.ServiceModel;
+using System.Threading;
 using System.Threading.Tasks;
 using BrineRio.ErrorService;
 
@@ -72,7 +73,10 @@ namespace BrineRio.Stubs.ErrorService
             using (var host = Host(service, port))
             {
                 Console.WriteLine("Error service listening on " + host.BaseAddresses[0] + " - press Enter to stop.");
-                Console.ReadLine();
+                // With no console input (stdin closed), ReadLine returns null at once: keep
+                // running until the process is ended.
+                if (Console.ReadLine() == null)
+                    Thread.Sleep(Timeout.Infinite);
             }
         }
     }

@@ -53,8 +53,8 @@ namespace BrineRio.AutomaticVersions.ViewModels
         public bool IsOutputWinExe { get { return outputType == "0"; }  }
         private string frameworkMoniker { get; set; } = "";
         /// <summary>
-        /// The assembly-info selector is shown only while that format resolves to the AssemblyInfo
-        /// source, including the fallback to the first option.
+        /// The assembly-info selector is shown only while that format resolves to the
+        /// CustomSemanticVersion1 source, including the fallback to the first option.
         /// </summary>
         public bool AssemblyInfoVersionSelectorVisible { get { return SelectedAssemblyInfoVersionFormat.EnumItem == IncrementSettingsSourceType.CustomSemanticVersion1; } }
 
@@ -672,7 +672,7 @@ namespace BrineRio.AutomaticVersions.ViewModels
             // The file version offers the same choices as the assembly version.
             AssmeblyFileVersionFormatOptions = GetAssemblyVersionFormatOptions(settingsLevel);
             AssemblyInfoVersionFormatOptions = GetAssemblyInfoFormatOptions(settingsLevel);
-            // Package version can only be disabled or taken from the assembly info value.
+            // Package version offers only None or CustomSemanticVersion1.
             PackageVersionFormatOptions = AllFormatOptions.Where(q => q.EnumItem == IncrementSettingsSourceType.None || q.EnumItem == IncrementSettingsSourceType.CustomSemanticVersion1);
 
             OnPropertyChanged("AssemblyVersionFormatOptions");
@@ -711,8 +711,8 @@ namespace BrineRio.AutomaticVersions.ViewModels
         {
             var retval = new List<IncrementSettingsSource>();
 
-            // Ignore is always offered; the second choice depends on whether the item is the
-            // configuration-free parent and on the level.
+            // CustomSystemVersion is always offered; the second choice depends on whether the item
+            // is the configuration-free parent and on the level.
             retval.Add(AllFormatOptions.Single(q => q.EnumItem == IncrementSettingsSourceType.CustomSystemVersion));
 
             if (IsParentItem)

@@ -24,9 +24,12 @@ namespace BrineRio.AutomaticVersions.Windows
             if (dte != null && dte.Solution != null && dte.Solution.IsOpen)
             {
                 UpgradeSettings(new ObsoleteSolutionIncrementSettings(dte.Solution));
+                // A project without build-property storage keeps its settings in the .sln, which
+                // the solution upgrade above already covers.
                 foreach (var project in new SettingsView().Projects)
                 {
-                    UpgradeSettings(new ObsoleteProjectIncrementSettings(project.DTEProject));
+                    if (project.DTEProject.SupportsBuildPropertyStorage())
+                        UpgradeSettings(new ObsoleteProjectIncrementSettings(project.DTEProject));
                 }
             }
 

@@ -12,16 +12,14 @@ namespace BrineRio.AutomaticVersions.Windows
         {
             InitializeComponent();
 
-            // The source is registered only once Logger has written its first entry.
-            if (EventLog.SourceExists(Logger.EventLogSource))
+            // Logger's EventLogTraceListener writes to the Application log. Its entries are read
+            // there by source, with no SourceExists call, which needs rights a user may not have.
+            using (var log = new EventLog("Application"))
             {
-                using (var log = new EventLog(EventLog.LogNameFromSourceName(Logger.EventLogSource, ".")))
-                {
-                    LogEntries.ItemsSource = log.Entries.Cast<EventLogEntry>()
-                        .Where(entry => entry.Source == Logger.EventLogSource)
-                        .OrderByDescending(entry => entry.TimeGenerated)
-                        .ToList();
-                }
+                LogEntries.ItemsSource = log.Entries.Cast<EventLogEntry>()
+                    .Where(entry => entry.Source == Logger.EventLogSource)
+                    .OrderByDescending(entry => entry.TimeGenerated)
+                    .ToList();
             }
         }
     }

@@ -109,6 +109,25 @@ namespace BrineRio.Tests.Extension
         }
 
         [Fact]
+        public void MissingAttributeIsAppendedInTheFilesOwnForm()
+        {
+            var vb = Path.ChangeExtension(file, ".vb");
+            File.WriteAllText(vb, "<Assembly: AssemblyVersion(\"1.0.0.0\")>");
+            var settings = Settings();
+            settings.UpdateAssemblyFileVersion = true;
+            settings.AssemblyFileVersionSettings = new VersionSettings { Build = IncrementType.Increment };
+            try
+            {
+                new DTEIncrementor(dte.Object).IncrementVersionFramework(project.Object, vb, settings);
+                Assert.Equal("<Assembly: AssemblyVersion(\"1.0.0.0\")>" + Environment.NewLine + "<Assembly: AssemblyFileVersion(\"0.0.1.0\")>", File.ReadAllText(vb));
+            }
+            finally
+            {
+                File.Delete(vb);
+            }
+        }
+
+        [Fact]
         public void SemanticInformationalVersionFollowsTheAssemblyVersion()
         {
             File.WriteAllText(file, "[assembly: AssemblyVersion(\"3.4.0.0\")]\n[assembly: AssemblyInformationalVersion(\"3.3.7-beta.2\")]");

@@ -34,6 +34,14 @@ namespace BrineRio.Tests.Library
         }
 
         [Fact]
+        public void QueryableSearchStaysWithTheSourceProvider()
+        {
+            var found = Rows.AsQueryable().AsTranslated().Search(new[] { "ab" }, r => r.Name, r => r.Town);
+            Assert.IsNotType<EnumerableQuery<Row>>(found.Provider);
+            Assert.Equal(new[] { 1, 2, 3 }, found.Select(r => r.Id));             // Like runs through the translator
+        }
+
+        [Fact]
         public void SearchByTermWithAccumulatorsAppends()
         {
             IEnumerable<Row> matches = Enumerable.Empty<Row>(), likes = Enumerable.Empty<Row>();

@@ -11,11 +11,17 @@ namespace BrineRio.Linq
     /// A query whose expression is run through the visitors before the source's provider
     /// executes it. Operators applied to it stay intercepted.
     /// </summary>
+    /// <typeparam name="T">The element type of the query.</typeparam>
     public class QueryTranslator<T> : IOrderedQueryable<T>
     {
         private readonly QueryTranslatorProvider provider;
         private readonly Expression expression;
 
+        /// <summary>
+        /// Wraps a source query with the visitors that rewrite its expression.
+        /// </summary>
+        /// <param name="source">The query whose provider executes the rewritten expression.</param>
+        /// <param name="visitors">The visitors, applied in order.</param>
         public QueryTranslator(IQueryable<T> source, params ExpressionVisitor[] visitors)
             : this(new QueryTranslatorProvider(source, visitors), source.Expression)
         {
@@ -27,21 +33,34 @@ namespace BrineRio.Linq
             this.expression = expression;
         }
 
+        /// <summary>
+        /// The element type, T.
+        /// </summary>
         public Type ElementType
         {
             get { return typeof(T); }
         }
 
+        /// <summary>
+        /// The expression before it is rewritten.
+        /// </summary>
         public Expression Expression
         {
             get { return this.expression; }
         }
 
+        /// <summary>
+        /// The provider that keeps applied operators intercepted.
+        /// </summary>
         public IQueryProvider Provider
         {
             get { return this.provider; }
         }
 
+        /// <summary>
+        /// Rewrites the expression and runs it through the source's provider.
+        /// </summary>
+        /// <returns>The rows of the rewritten query.</returns>
         public IEnumerator<T> GetEnumerator()
         {
             return this.provider.Source.Provider.CreateQuery<T>(this.provider.Translate(this.expression)).GetEnumerator();

@@ -43,10 +43,11 @@ namespace System.Linq
         /// <returns>Returns an enumerable list of items from the source that match the search criteria</returns>
         public static IQueryable<T> Search<T>(this IQueryable<T> source, string likeFormat, string[] searchTerms, params Expression<Func<T, string>>[] matchFields)
         {
-            // Both accumulators start as empty in-memory queries. Each search term concatenates
-            // onto them, and if searchTerms is empty the result stays empty.
-            IQueryable<T> matches = Enumerable.Empty<T>().AsQueryable();
-            IQueryable<T> likes = Enumerable.Empty<T>().AsQueryable();
+            // Both accumulators start as the source with no rows, so the query stays with the
+            // source's provider. Each search term concatenates onto them, and if searchTerms is
+            // empty the result stays empty.
+            IQueryable<T> matches = source.Take(0);
+            IQueryable<T> likes = source.Take(0);
 
             foreach (string term in searchTerms)
             {
@@ -88,8 +89,8 @@ namespace System.Linq
         /// <returns>Returns an enumerable list of items from the source that match the search criteria</returns>
         public static IQueryable<T> SearchByTerm<T>(this IQueryable<T> source, string equalsTerm, string likeTerm, params Expression<Func<T, string>>[] matchFields)
         {
-            IQueryable<T> matches = Enumerable.Empty<T>().AsQueryable();
-            IQueryable<T> likes = Enumerable.Empty<T>().AsQueryable();
+            IQueryable<T> matches = source.Take(0);
+            IQueryable<T> likes = source.Take(0);
 
             source.SearchByTerm(equalsTerm, likeTerm, ref matches, ref likes, matchFields);
 

@@ -11,6 +11,12 @@ namespace BrineRio.Linq.Expressions
     /// </summary>
     public static class Evaluator
     {
+        /// <summary>
+        /// Replaces each largest sub-tree that can be evaluated by a constant holding its value.
+        /// </summary>
+        /// <param name="expression">The expression to fold.</param>
+        /// <param name="canBeEvaluated">Tells whether a node, its children allowing, can be evaluated locally.</param>
+        /// <returns>The expression with those sub-trees folded.</returns>
         public static Expression PartialEval(Expression expression, Func<Expression, bool> canBeEvaluated)
         {
             var candidates = new Nominator(canBeEvaluated).Nominate(expression);
@@ -71,6 +77,11 @@ namespace BrineRio.Linq.Expressions
     /// </summary>
     public static class LocalCollectionExpander
     {
+        /// <summary>
+        /// Replaces each constant local collection by an initializer of its values.
+        /// </summary>
+        /// <param name="expression">The expression to rewrite.</param>
+        /// <returns>The expression with its local collections written out.</returns>
         public static Expression Rewrite(Expression expression)
         {
             return ExpressionVisitor<ConstantExpression>.Visit(expression, Expand);

@@ -9,6 +9,10 @@ namespace BrineRio.Linq.Expressions
     [AttributeUsage(AttributeTargets.Property | AttributeTargets.Field | AttributeTargets.Method, AllowMultiple = false)]
     public sealed class MapToExpressionAttribute : Attribute
     {
+        /// <summary>
+        /// Marks a member with the name of its replacement expression.
+        /// </summary>
+        /// <param name="fieldName">The field (or property) on the member's type holding the expression.</param>
         public MapToExpressionAttribute(string fieldName)
         {
             this.FieldName = fieldName;

@@ -15,11 +15,18 @@ namespace BrineRio.Linq.Expressions
     {
         private readonly IDictionary<MemberInfo, LambdaExpression> mappings;
 
+        /// <summary>
+        /// Starts with no mappings.
+        /// </summary>
         public MappedQueryVisitor()
             : this(new Dictionary<MemberInfo, LambdaExpression>())
         {
         }
 
+        /// <summary>
+        /// Uses the given mappings.
+        /// </summary>
+        /// <param name="mappings">The members to replace, each with a lambda taking the member's owner.</param>
         public MappedQueryVisitor(IDictionary<MemberInfo, LambdaExpression> mappings)
         {
             this.mappings = mappings;
@@ -37,6 +44,11 @@ namespace BrineRio.Linq.Expressions
         /// Reads a field or property value by name from the type; static when instance is null.
         /// Gives null when no such member exists.
         /// </summary>
+        /// <param name="type">The type declaring the member.</param>
+        /// <param name="member">The name of the field or property.</param>
+        /// <param name="instance">The object to read from; null for a static member.</param>
+        /// <param name="flags">Static or Instance; public and non-public members are both searched.</param>
+        /// <returns>The member's value, or null.</returns>
         public static object GetAttributeValue(Type type, string member, object instance, BindingFlags flags)
         {
             flags |= BindingFlags.Public | BindingFlags.NonPublic;

@@ -63,11 +63,18 @@ namespace BrineRio.Linq.Expressions
     {
         private readonly TranslationMap map;
 
+        /// <summary>
+        /// Uses the default translations only.
+        /// </summary>
         public TranslationVisitor()
             : this(null)
         {
         }
 
+        /// <summary>
+        /// Uses the map's translations, then the default ones.
+        /// </summary>
+        /// <param name="map">The translations to look up first; null for none.</param>
         public TranslationVisitor(TranslationMap map)
         {
             this.map = map ?? new TranslationMap();
