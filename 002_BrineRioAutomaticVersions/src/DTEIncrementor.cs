@@ -357,7 +357,7 @@ namespace BrineRio.AutomaticVersions
                 }
                 // If the attribute is missing, append it with a default version raised by the settings.
                 var defaultVersion = IncrementStringVersion(new StringVersion("0.0.0.0"), settings, isNewVersion, buildCommandType);
-                WriteNewDTEVersion(filePath, AssemblyAttributeText(filePath, typeof(T).Name.Replace("Attribute", ""), defaultVersion.ToString()));
+                WriteNewDTEVersion(filePath, AssemblyAttributeText<T>(filePath, defaultVersion.ToString()));
             }
             catch { }
 
@@ -446,7 +446,7 @@ namespace BrineRio.AutomaticVersions
                 }
                 else
                 {
-                    WriteNewVersion(filePath, AssemblyAttributeText(filePath, typeof(T).Name.Replace("Attribute", ""), newVersion.ToSemVer1String()));
+                    WriteNewVersion(filePath, AssemblyAttributeText<T>(filePath, newVersion.ToSemVer1String()));
                 }
 
                 // A one-time patch increment is turned into NoneWithAutoReset and stored back to the
@@ -801,12 +801,12 @@ namespace BrineRio.AutomaticVersions
         }
 
         /// <summary>
-        /// The assembly attribute in the file's own form: VB for .vb files, C# otherwise.
+        /// Attribute T with the given version, in the file's own form: VB for .vb files, C# otherwise.
         /// </summary>
-        private static string AssemblyAttributeText(string filePath, string attributeName, string version)
+        private static string AssemblyAttributeText<T>(string filePath, string version) where T : Attribute
         {
             string format = string.Equals(Path.GetExtension(filePath), ".vb", StringComparison.OrdinalIgnoreCase) ? "<Assembly: {0}(\"{1}\")>" : "[assembly: {0}(\"{1}\")]";
-            return string.Format(format, attributeName, version);
+            return string.Format(format, typeof(T).Name.Replace("Attribute", ""), version);
         }
 
         /// <summary>

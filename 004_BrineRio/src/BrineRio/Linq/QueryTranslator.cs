@@ -79,7 +79,7 @@ namespace BrineRio.Linq
         public QueryTranslatorProvider(IQueryable source, ExpressionVisitor[] visitors)
         {
             this.Source = source;
-            this.visitors = visitors ?? new ExpressionVisitor[0];
+            this.visitors = visitors;
         }
 
         public IQueryable Source { get; private set; }

@@ -13,24 +13,7 @@ namespace BrineRio.Linq.Expressions
     /// </summary>
     public class MappedQueryVisitor : ExpressionVisitor
     {
-        private readonly IDictionary<MemberInfo, LambdaExpression> mappings;
-
-        /// <summary>
-        /// Starts with no mappings.
-        /// </summary>
-        public MappedQueryVisitor()
-            : this(new Dictionary<MemberInfo, LambdaExpression>())
-        {
-        }
-
-        /// <summary>
-        /// Uses the given mappings.
-        /// </summary>
-        /// <param name="mappings">The members to replace, each with a lambda taking the member's owner.</param>
-        public MappedQueryVisitor(IDictionary<MemberInfo, LambdaExpression> mappings)
-        {
-            this.mappings = mappings;
-        }
+        private readonly IDictionary<MemberInfo, LambdaExpression> mappings = new Dictionary<MemberInfo, LambdaExpression>();
 
         /// <summary>
         /// The members to replace, each with a lambda taking the member's owner.
