@@ -132,7 +132,7 @@ namespace BrineRio.AutomaticVersions
             if (thisAssemblyName.Name == requestedAssemblyName.Name)
             {
                 StringVersion thisAssemblyVersion = new StringVersion(thisAssemblyName.Version.ToString());
-                StringVersion requestedAssemblyVersion = new StringVersion(requestedAssemblyName.Version.ToString());
+                StringVersion requestedAssemblyVersion = new StringVersion((requestedAssemblyName.Version ?? thisAssemblyName.Version).ToString());
 
                 if (thisAssemblyVersion.IsCompatible(requestedAssemblyVersion))
                 {
@@ -166,6 +166,10 @@ namespace BrineRio.AutomaticVersions
             Logger.Log("Initializing...");
             await base.InitializeAsync(cancellationToken, progress); // When initialized asynchronously, the current thread may be a background thread at this point.
             Logger.Log("Initialized.");
+
+            // The shell services below are single-threaded, so they are queried and advised on
+            // the main thread.
+            await JoinableTaskFactory.SwitchToMainThreadAsync(cancellationToken);
 
             _ApplicationObject = GetGlobalService(typeof(DTE)) as DTE2;
             Logger.Assert(_ApplicationObject != null, "Unable to load automation model.");
@@ -226,8 +230,8 @@ namespace BrineRio.AutomaticVersions
                 CommandID toolWindowCommandID = new CommandID(Guids.AutomaticVersionsCmdSet, 512);
                 MenuCommand menuToolWin = new MenuCommand(ShowSettingsWindow, toolWindowCommandID);
 
-                // The command objects are built off the UI thread. Registering them with the
-                // command service happens after switching to the main thread.
+                // Registering the commands with the command service needs the main thread, which
+                // InitializeAsync has already switched to.
                 await JoinableTaskFactory.SwitchToMainThreadAsync(cancellationToken);
                 mcs.AddCommand(buildNewProjectItem);
                 mcs.AddCommand(buildNewProjectMajorItem);
@@ -1073,6 +1077,22 @@ namespace BrineRio.AutomaticVersions
             {
                 _Projects.Dispose();
             }
+        }
+
+        /// <summary>
+        /// The shell closes the package through this override: the events advised in
+        /// WireUpAllEventHandlers are unadvised, and the project wrappers released.
+        /// </summary>
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                _SolutionObject?.UnadviseSolutionEvents(_SolutionEventsCookie);
+                _SolutionBuildManager?.UnadviseUpdateSolutionEvents(_BuildEventsCookie);
+                _DocumentTable?.UnadviseRunningDocTableEvents(_DocumentEventsCookie);
+                Dispose();
+            }
+            base.Dispose(disposing);
         }
 
         #region Private Methods

@@ -359,7 +359,7 @@ namespace BrineRio.AutomaticVersions
                 var defaultVersion = IncrementStringVersion(new StringVersion("0.0.0.0"), settings, isNewVersion, buildCommandType);
                 WriteNewDTEVersion(filePath, AssemblyAttributeText<T>(filePath, defaultVersion.ToString()));
             }
-            catch { }
+            catch (Exception ex) { WriteError(filePath, "Error updating '" + typeof(T).Name + "': \n" + ex.Message); }
 
             return false;
         }
@@ -471,7 +471,7 @@ namespace BrineRio.AutomaticVersions
 
                 return true;
             }
-            catch { }
+            catch (Exception ex) { WriteError(filePath, "Error updating '" + typeof(T).Name + "': \n" + ex.Message); }
 
             return false;
         }
@@ -531,7 +531,7 @@ namespace BrineRio.AutomaticVersions
                 }
                 return true;
             }
-            catch { }
+            catch (Exception ex) { WriteError(project.FileName, "Error updating '" + propertyName + "': \n" + ex.Message); }
 
             return false;
         }

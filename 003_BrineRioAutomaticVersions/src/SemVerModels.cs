@@ -229,7 +229,8 @@ namespace BrineRio.AutomaticVersions
         private static readonly Regex VersionRegex = new Regex(@"^(?<MajorMinor>\w+)\.(?<Patch>\w+)\.(?<PreRelease>\w+)$", RegexOptions.Compiled);
 
         /// <summary>
-        /// Blank input returns the constructor defaults. Parts go through the setters in order, so
+        /// Blank input, or input that is not three dot-separated words, returns the constructor
+        /// defaults. Parts go through the setters in order, so
         /// they can change each other: "AssemblyVersion.Increment.Beta" ends with Patch
         /// IncrementOnce because turning Beta on converts Increment. Parts that ParseValueOrNull
         /// returns null for fall back to None, NoneWithAutoReset and None.
@@ -238,7 +239,7 @@ namespace BrineRio.AutomaticVersions
         {
             var result = new SemVerIncrementSettings();
 
-            if (string.IsNullOrWhiteSpace(str))
+            if (string.IsNullOrWhiteSpace(str) || !VersionRegex.IsMatch(str))
                 return result;
 
             var arr = str.Split('.');
@@ -958,7 +959,7 @@ namespace BrineRio.AutomaticVersions
             if (string.IsNullOrWhiteSpace(rootPath) || string.IsNullOrWhiteSpace(targetPath))
                 return null;
 
-            var uri = new Uri(rootPath).MakeRelativeUri(new Uri(targetPath)).OriginalString;
+            var uri = Uri.UnescapeDataString(new Uri(rootPath).MakeRelativeUri(new Uri(targetPath)).OriginalString);
 
             uri = uri.Replace(System.IO.Path.AltDirectorySeparatorChar, System.IO.Path.DirectorySeparatorChar);
 

@@ -141,6 +141,7 @@ namespace BrineRio.AutomaticVersions.Diagnostics
                             ErrorCategory = this.GetCategory(type),
                             Priority = this.GetPriority(type),
                             HierarchyItem = hierarchy,
+                            ProjectUniqueName = (event_ as TraceTask)?.ProjectUniqueName,
                             Document = event_.Document,
                             Line = event_.Line,
                             Column = event_.Column,

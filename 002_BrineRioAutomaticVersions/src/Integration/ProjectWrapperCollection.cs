@@ -26,12 +26,12 @@ namespace BrineRio.AutomaticVersions.Integration
 
         /// <summary>
         /// A wrapper for an unsupported project is still returned, but it is not added. Such a
-        /// wrapper stays subscribed to events and is never disposed by this collection.
+        /// wrapper is disposed at once, so it keeps no event subscription.
         /// </summary>
         private ProjectWrapper AddProjectWrapper(IVsHierarchy pHierarchy)
         {
             var item = new ProjectWrapper(pHierarchy) { ShouldBuild = true };
-            if (item.IsSupported) this.Add(item);
+            if (item.IsSupported) this.Add(item); else item.Dispose();
             
             return item;
         }

@@ -249,7 +249,7 @@ namespace BrineRio.AutomaticVersions.Windows
                 }
                 WinAppVersionSettingsSection.Visibility = ViewModel.IsOutputWinExe ? Visibility.Visible : Visibility.Collapsed;
             }
-            ResetSourceTypeComboBoxes(SettingsLevel.ProjectSettings);
+            ResetSourceTypeComboBoxes(data.ProjectUniqueName == AutomaticVersions.Resources.SolutionItemText ? SettingsLevel.SolutionSettings : SettingsLevel.ProjectSettings);
         }
 
         private void GlobalItem_Selected(object sender, RoutedEventArgs e)

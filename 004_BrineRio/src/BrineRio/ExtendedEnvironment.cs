@@ -61,9 +61,9 @@ namespace BrineRio
             string mac = string.Empty;
             try
             {
-                ManagementClass objMc =
-                new ManagementClass("Win32_NetworkAdapterConfiguration");
-                ManagementObjectCollection objMoc = objMc.GetInstances();
+                using (ManagementClass objMc =
+                new ManagementClass("Win32_NetworkAdapterConfiguration"))
+                using (ManagementObjectCollection objMoc = objMc.GetInstances())
                 foreach (ManagementObject objMo in objMoc)
                 {
                     // If several adapters are IP-enabled the last one enumerated wins. Any

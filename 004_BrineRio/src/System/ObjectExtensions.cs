@@ -23,14 +23,14 @@ namespace System
 			{
 				System.Text.StringBuilder retString = new System.Text.StringBuilder();
 				// Flag values are widened to ulong so each defined bit can be tested with a
-				// bitwise AND.
-				var enumValue = Convert.ToUInt64(value);
+				// bitwise AND; signed values are sign-extended, so a negative member keeps its bits.
+				var enumValue = ToBits(value);
 				ulong testEnumValue;
 
 				// Check each value in enum to see if it is in this particular value
 				foreach (var itemEnum in Enum.GetValues(enumType))
 				{
-					testEnumValue = Convert.ToUInt64(itemEnum);
+					testEnumValue = ToBits(itemEnum);
 					// A zero member is skipped because it would match every value; each defined
 					// member whose bits are all set contributes its name.
 					if (testEnumValue != 0 && ((enumValue & testEnumValue) == testEnumValue))
@@ -42,6 +42,14 @@ namespace System
 			}
 			else
 				return action(value);
+		}
+
+		/// <summary>
+		/// Widens an enum value to ulong: unsigned values as they are, signed ones sign-extended.
+		/// </summary>
+		private static ulong ToBits(object value)
+		{
+			return Type.GetTypeCode(value.GetType()) == TypeCode.UInt64 ? Convert.ToUInt64(value) : unchecked((ulong)Convert.ToInt64(value));
 		}
 		#endregion
 
@@ -264,9 +272,9 @@ namespace System
 
 			foreach (var property in properties)
 			{
-				// Primary keys, read-only properties and properties of non-public types are never
-				// copied.
-				if (!property.PropertyType.IsPublic || !property.CanWrite || property.IsPrimaryKey())
+				// Primary keys, read-only properties, indexers and properties of non-public types
+				// are never copied.
+				if (!(property.PropertyType.IsPublic || property.PropertyType.IsNestedPublic) || !property.CanWrite || property.IsPrimaryKey() || property.GetIndexParameters().Length > 0)
 					continue;
 
 				var fromObjValue = property.GetValue(fromObject, null);
@@ -330,7 +338,7 @@ namespace System
 			{
 				// Same filter as the tracking copy, so both paths agree on which properties are
 				// eligible.
-				if (!property.PropertyType.IsPublic || !property.CanWrite || property.IsPrimaryKey())
+				if (!(property.PropertyType.IsPublic || property.PropertyType.IsNestedPublic) || !property.CanWrite || property.IsPrimaryKey() || property.GetIndexParameters().Length > 0)
 					continue;
 
 				var fromObjValue = property.GetValue(fromObject, null);

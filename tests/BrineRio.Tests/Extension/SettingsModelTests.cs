@@ -29,6 +29,7 @@ namespace BrineRio.Tests.Extension
         public void SemVerSettingsParseAndLinkPatchToPreRelease()
         {
             Assert.Equal("AssemblyVersion.IncrementWithAutoReset.None", new SemVerIncrementSettings().ToString());
+            Assert.Equal("AssemblyVersion.IncrementWithAutoReset.None", SemVerIncrementSettings.Parse("AssemblyFileVersion.Increment").ToString());   // not three parts
             var parsed = SemVerIncrementSettings.Parse("AssemblyFileVersion.Increment.Beta");
             Assert.Equal("AssemblyFileVersion.IncrementOnce.Beta", parsed.ToString());
             parsed.PreRelease = PreReleaseType.None;
@@ -126,6 +127,7 @@ namespace BrineRio.Tests.Extension
             var root = Path.Combine(Path.GetTempPath(), "App");
             var sep = Path.DirectorySeparatorChar;
             Assert.Equal("AppInfo" + sep + "x.cs", BrineRio.AutomaticVersions.Utilities.GetRelativePath(Path.Combine(root, "App.csproj"), Path.Combine(root, "AppInfo", "x.cs")));
+            Assert.Equal("My Info" + sep + "x.cs", BrineRio.AutomaticVersions.Utilities.GetRelativePath(Path.Combine(root, "App.csproj"), Path.Combine(root, "My Info", "x.cs")));
             Assert.Equal("." + sep + "Lib" + sep + "a.cs", BrineRio.AutomaticVersions.Utilities.GetRelativePath(root, Path.Combine(root, "Lib", "a.cs")));
             Assert.Null(BrineRio.AutomaticVersions.Utilities.GetRelativePath(" ", root));
             Assert.Equal("Major: None, Minor: None, Build: None, Revision: None, HasValue: False", new VersionSettings().ToTraceString());

@@ -29,6 +29,12 @@ namespace BrineRio.Tests.Library
         public Access Rights { get; set; }
     }
 
+    public class Shelf
+    {
+        public Kind Sort { get; set; }
+        public enum Kind { First, Second }
+    }
+
     public class ObjectAndParsingTests
     {
         [Fact]
@@ -70,6 +76,7 @@ namespace BrineRio.Tests.Library
             Assert.Equal(new[] { "Name", "Rights" }, followed.Select(c => c.PropertyName).OrderBy(n => n));
             Assert.Equal(Access.Read, target.Rights);
             Assert.Equal("b", followed.Single(c => c.PropertyName == "Name").OldValue);
+            Assert.Equal(new[] { "Sort" }, new Shelf { Sort = Shelf.Kind.Second }.UpdatePropertyValuesWithTracking(new Shelf(), true).Select(c => c.PropertyName));   // nested public type
         }
 
         [Fact]

@@ -57,6 +57,14 @@ namespace BrineRio.Tests.Library
             Assert.True(task.NextRunTime > DateTime.UtcNow);
             Scheduler.RemoveTask(t => t.Name == "once");
             Assert.True(Scheduler.GetNextRunTime() <= DateTime.UtcNow);
+
+            // Another thread adding and removing tasks meanwhile does not break the computation.
+            for (int i = 0; i < 200; i++)
+                Scheduler.AddTask(new ScheduledTask("bulk", 1000 + i, () => { }));
+            var churn = new Thread(() => { for (int i = 0; i < 2000; i++) { Scheduler.AddTask(task); Scheduler.RemoveTask(t => t == task); } });
+            churn.Start();
+            while (churn.IsAlive)
+                Assert.Equal(DateTime.MinValue.AddMilliseconds(1000), Scheduler.GetNextRunTime());
         }
 
         [Fact]

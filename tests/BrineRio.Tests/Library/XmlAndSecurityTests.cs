@@ -1,4 +1,7 @@
+using System.IO;
 using System.Linq;
+using System.Runtime.Serialization;
+using System.Runtime.Serialization.Formatters.Soap;
 using System.Xml;
 using System.Xml.Linq;
 using BrineRio.Linq.Xml;
@@ -47,6 +50,9 @@ namespace BrineRio.Tests.Library
             var sender = new Encryption(owner.GetPublicKey());
             var message = sender.EncryptMessage("secret text");
             Assert.Equal("secret text", owner.DecryptMessage(CipherMessage.GetCipherMessage(message.ToString())));
+            var other = new MemoryStream();
+            new SoapFormatter().Serialize(other, new Note { Text = "text" });
+            Assert.Throws<SerializationException>(() => CipherMessage.GetCipherMessage(System.Text.Encoding.ASCII.GetString(other.ToArray())));
             Assert.Equal("hi", Encryption.RSADecryptString(Encryption.RSAEncryptString("hi", owner.GetPublicKey()), owner.GetPrivateAndPublicKey()));
 
             var signature = owner.SignMessage("data");
@@ -57,6 +63,9 @@ namespace BrineRio.Tests.Library
             Assert.Equal("plain", Encryption.SimpleDecryptString(cipher, "pass"));
             Assert.ThrowsAny<System.Security.Cryptography.CryptographicException>(() => Encryption.SimpleDecryptString(cipher, "wrong"));
         }
+
+        [System.Serializable]
+        private class Note { public string Text; }
 
         [Fact]
         public void FingerprintsAndSecureStrings()

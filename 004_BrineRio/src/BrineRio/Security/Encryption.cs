@@ -3,6 +3,7 @@ using System.Linq;
 using System.Text;
 using System.Security.Cryptography;
 using System.IO;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Soap;
 namespace BrineRio.Security
 {
@@ -249,6 +250,8 @@ namespace BrineRio.Security
         public static CipherMessage GetCipherMessage(string serialized)
         {
             SoapFormatter formatter = new SoapFormatter();
+            // The text comes from another party, so only a CipherMessage may be read from it.
+            formatter.Binder = new CipherMessageBinder();
             byte[] bytes = ae.GetBytes(serialized);
             MemoryStream ms = new MemoryStream(bytes);
             CipherMessage message = (CipherMessage)formatter.Deserialize(ms);
@@ -262,6 +265,22 @@ namespace BrineRio.Security
             
 
             return ae.GetString(ms.ToArray());
+        }
+
+        /// <summary>
+        /// Resolves the CipherMessage type and its byte arrays, and refuses every other type a
+        /// message names.
+        /// </summary>
+        private class CipherMessageBinder : SerializationBinder
+        {
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                if (typeName == typeof(CipherMessage).FullName)
+                    return typeof(CipherMessage);
+                if (typeName == typeof(byte[]).FullName)
+                    return typeof(byte[]);
+                throw new SerializationException("A cipher message cannot hold the type " + typeName + ".");
+            }
         }
     }
 }

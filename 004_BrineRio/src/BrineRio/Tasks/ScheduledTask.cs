@@ -126,8 +126,8 @@ namespace BrineRio.Tasks
                         try
                         {
                             Scheduler.WriteToLog("Requesting " + uri.ToString());
-                            var req = new System.Net.WebClient();
-                            req.DownloadString(uri);
+                            using (var req = new System.Net.WebClient())
+                                req.DownloadString(uri);
                             Scheduler.WriteToLog("Return Successful.");
                         }
                         catch (Exception ex)

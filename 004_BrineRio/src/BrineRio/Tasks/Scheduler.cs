@@ -106,14 +106,18 @@ namespace BrineRio.Tasks
 
 		public static DateTime GetNextRunTime()
 		{
-			// With no tasks this returns the current time.
-			if (Tasks.Count == 0)
+			// The list is read under TaskLock, so AddTask and RemoveTask cannot change it meanwhile.
+			lock (TaskLock)
 			{
-				return DateTime.UtcNow;
-			}
+				// With no tasks this returns the current time.
+				if (Tasks.Count == 0)
+				{
+					return DateTime.UtcNow;
+				}
 
-			// select the nearest run time
-			return Tasks.Min(m => m.NextRunTime);
+				// select the nearest run time
+				return Tasks.Min(m => m.NextRunTime);
+			}
 		}
 
 		public static void WriteToLog(params string[] messages)

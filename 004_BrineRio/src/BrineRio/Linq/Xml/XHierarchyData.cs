@@ -48,7 +48,7 @@ namespace BrineRio.Linq.Xml
         /// </returns>
         public IHierarchyData GetParent()
         {
-            return new XHierarchyData(this.Node.Parent);
+            return this.Node.Parent == null ? null : new XHierarchyData(this.Node.Parent);
         }
 
         /// <summary>
@@ -130,8 +130,8 @@ namespace BrineRio.Linq.Xml
             // preceding sibling elements of the same name, as in xpath: the second book gets [2].
             int position = (container.Parent == null) ? -1 : container.ElementsBeforeSelf(container.Name).Count() + 1;
 
-            // Elements without a namespace use the bare local name; otherwise the in-scope prefix
-            // is put in front, as in "x:item".
+            // Elements without a namespace, or in a default namespace with no prefix, use the bare
+            // local name; otherwise the in-scope prefix is put in front, as in "x:item".
             XNamespace ns = container.Name.Namespace;
             string name;
 
@@ -141,7 +141,7 @@ namespace BrineRio.Linq.Xml
             else
             {
                 string prefix = container.GetPrefixOfNamespace(ns);
-                name = prefix + ":" + container.Name.LocalName;
+                name = (prefix == null ? "" : prefix + ":") + container.Name.LocalName;
             }
 
             // e.g. a root "catalog" yields "/catalog", and a child at position 2 yields
