@@ -17,7 +17,7 @@ namespace BrineRio.Tests.Extension
             var folder = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
             while (!File.Exists(Path.Combine(folder.FullName, "BrineRio.sln")))
                 folder = folder.Parent;
-            return XDocument.Load(Path.Combine(folder.FullName, "002_BrineRioAutomaticVersions", "src", "AutomaticVersions.vsct"));
+            return XDocument.Load(Path.Combine(folder.FullName, "BrineRio.AutomaticVersions", "src", "AutomaticVersions.vsct"));
         }
 
         [Fact]
