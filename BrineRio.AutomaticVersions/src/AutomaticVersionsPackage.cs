@@ -44,13 +44,13 @@ namespace BrineRio.AutomaticVersions
     /// </para>
     /// </remarks>
     [ProvideMenuResource("Menus.ctmenu", 1)]
-    [ProvideAutoLoad("{ADFC4E64-0397-11D1-9F4E-00A0C911004F}", PackageAutoLoadFlags.BackgroundLoad)]
-    [ProvideAutoLoad("{F1536EF8-92EC-443C-9ED7-FDADF150DA82}", PackageAutoLoadFlags.BackgroundLoad)]
-    [ProvideSolutionProps("AutomaticVersions")]
+    [ProvideAutoLoad(UIContextGuids80.NoSolution, PackageAutoLoadFlags.BackgroundLoad)]
+    [ProvideAutoLoad(UIContextGuids80.SolutionExists, PackageAutoLoadFlags.BackgroundLoad)]
+    [ProvideSolutionProps(Strings.SolutionPersistenceKey)]
     [PackageRegistration(UseManagedResourcesOnly = true, AllowsBackgroundLoading = true)]
     [ProvideService(typeof(AutomaticVersionsPackage), IsAsyncQueryable = true)]
     [InstalledProductRegistration("#110", "#112", "3.0.45", IconResourceID = 400)]
-    [Guid("e399aab0-2bd2-4c74-a248-8fee91fadba6")]
+    [Guid(Guids.AutomaticVersionsPkgString)]
     public sealed class AutomaticVersionsPackage :
         AsyncPackage,
         IVsPersistSolutionProps,
@@ -205,29 +205,29 @@ namespace BrineRio.AutomaticVersions
             if (mcs != null)
             {
                 // Create the command for the menu item.
-                CommandID projectCommandID = new CommandID(Guids.AutomaticVersionsCmdSet, 272);
+                CommandID projectCommandID = new CommandID(Guids.AutomaticVersionsCmdSet, (int)Commands.precBuildNewProjectVersion);
                 MenuCommand buildNewProjectItem = new MenuCommand(BuildNewProjectVersion, projectCommandID);
-                CommandID projectMajorCommandID = new CommandID(Guids.AutomaticVersionsCmdSet, 273);
+                CommandID projectMajorCommandID = new CommandID(Guids.AutomaticVersionsCmdSet, (int)Commands.precBuildNewProjectMajorVersion);
                 MenuCommand buildNewProjectMajorItem = new MenuCommand(BuildNewProjectMajorVersion, projectMajorCommandID);
-                CommandID projectMinorCommandID = new CommandID(Guids.AutomaticVersionsCmdSet, 274);
+                CommandID projectMinorCommandID = new CommandID(Guids.AutomaticVersionsCmdSet, (int)Commands.precBuildNewProjectMinorVersion);
                 MenuCommand buildNewProjectMinorItem = new MenuCommand(BuildNewProjectMinorVersion, projectMinorCommandID);
-                CommandID projectBuildCommandID = new CommandID(Guids.AutomaticVersionsCmdSet, 275);
+                CommandID projectBuildCommandID = new CommandID(Guids.AutomaticVersionsCmdSet, (int)Commands.precBuildNewProjectBuildVersion);
                 MenuCommand buildNewProjectBuildItem = new MenuCommand(BuildNewProjectBuildVersion, projectBuildCommandID);
-                CommandID projectRevisionCommandID = new CommandID(Guids.AutomaticVersionsCmdSet, 276);
+                CommandID projectRevisionCommandID = new CommandID(Guids.AutomaticVersionsCmdSet, (int)Commands.precBuildNewProjectRevisionVersion);
                 MenuCommand buildNewProjectRevisionItem = new MenuCommand(BuildNewProjectRevisionVersion, projectRevisionCommandID);
 
-                CommandID solutionCommandID = new CommandID(Guids.AutomaticVersionsCmdSet, 288);
+                CommandID solutionCommandID = new CommandID(Guids.AutomaticVersionsCmdSet, (int)Commands.precBuildNewSolutionVersion);
                 MenuCommand buildNewSolutionItem = new MenuCommand(BuildNewSolutionVersion, solutionCommandID);
-                CommandID solutionMajorCommandID = new CommandID(Guids.AutomaticVersionsCmdSet, 289);
+                CommandID solutionMajorCommandID = new CommandID(Guids.AutomaticVersionsCmdSet, (int)Commands.precBuildNewSolutionMajorVersion);
                 MenuCommand buildNewSolutionMajorItem = new MenuCommand(BuildNewSolutionMajorVersion, solutionMajorCommandID);
-                CommandID solutionMinorCommandID = new CommandID(Guids.AutomaticVersionsCmdSet, 290);
+                CommandID solutionMinorCommandID = new CommandID(Guids.AutomaticVersionsCmdSet, (int)Commands.precBuildNewSolutionMinorVersion);
                 MenuCommand buildNewSolutionMinorItem = new MenuCommand(BuildNewSolutionMinorVersion, solutionMinorCommandID);
-                CommandID solutionBuildCommandID = new CommandID(Guids.AutomaticVersionsCmdSet, 291);
+                CommandID solutionBuildCommandID = new CommandID(Guids.AutomaticVersionsCmdSet, (int)Commands.precBuildNewSolutionBuildVersion);
                 MenuCommand buildNewSolutionBuildItem = new MenuCommand(BuildNewSolutionBuildVersion, solutionBuildCommandID);
-                CommandID solutionRevisionCommandID = new CommandID(Guids.AutomaticVersionsCmdSet, 292);
+                CommandID solutionRevisionCommandID = new CommandID(Guids.AutomaticVersionsCmdSet, (int)Commands.precBuildNewSolutionRevisionVersion);
                 MenuCommand buildNewSolutionRevisionItem = new MenuCommand(BuildNewSolutionRevisionVersion, solutionRevisionCommandID);
 
-                CommandID toolWindowCommandID = new CommandID(Guids.AutomaticVersionsCmdSet, 512);
+                CommandID toolWindowCommandID = new CommandID(Guids.AutomaticVersionsCmdSet, (int)Commands.precVersionSettings);
                 MenuCommand menuToolWin = new MenuCommand(ShowSettingsWindow, toolWindowCommandID);
 
                 // Registering the commands with the command service needs the main thread, which
@@ -289,15 +289,15 @@ namespace BrineRio.AutomaticVersions
             IMenuCommandService mcs = GetService(typeof(IMenuCommandService)) as IMenuCommandService;
             if (mcs != null)
             {
-                CommandID projectCommandID = new CommandID(Guids.AutomaticVersionsCmdSet, 272);
+                CommandID projectCommandID = new CommandID(Guids.AutomaticVersionsCmdSet, (int)Commands.precBuildNewProjectVersion);
                 MenuCommand buildNewProjectItem = new MenuCommand(BuildNewProjectVersion, projectCommandID);
                 mcs.RemoveCommand(buildNewProjectItem);
 
-                CommandID solutionCommandID = new CommandID(Guids.AutomaticVersionsCmdSet, 288);
+                CommandID solutionCommandID = new CommandID(Guids.AutomaticVersionsCmdSet, (int)Commands.precBuildNewSolutionVersion);
                 MenuCommand buildNewSolutionItem = new MenuCommand(BuildNewSolutionVersion, solutionCommandID);
                 mcs.RemoveCommand(buildNewSolutionItem);
 
-                CommandID toolWindowCommandID = new CommandID(Guids.AutomaticVersionsCmdSet, 512);
+                CommandID toolWindowCommandID = new CommandID(Guids.AutomaticVersionsCmdSet, (int)Commands.precVersionSettings);
                 MenuCommand menuToolWin = new MenuCommand(ShowSettingsWindow, toolWindowCommandID);
                 mcs.RemoveCommand(menuToolWin);
 
@@ -454,7 +454,7 @@ namespace BrineRio.AutomaticVersions
         {
             // Only the property section saved under this package's key is read. Sections owned by
             // other packages are skipped.
-            if ("AutomaticVersions".CompareTo(pszKey) == 0)
+            if (Strings.SolutionPersistenceKey.CompareTo(pszKey) == 0)
             {
                 // Any failure while reading is swallowed and S_OK is still returned. A bad or
                 // missing entry then leaves the settings unset but does not break solution load.
@@ -570,13 +570,13 @@ namespace BrineRio.AutomaticVersions
         {
             // This asks the shell to call WriteSolutionProps back with the package key. The key
             // must match the one checked on read and write.
-            pPersistence.SavePackageSolutionProps(0, pHierarchy, this, "AutomaticVersions");
+            pPersistence.SavePackageSolutionProps(0, pHierarchy, this, Strings.SolutionPersistenceKey);
             return VSConstants.S_OK;
         }
 
         int IVsPersistSolutionProps.WriteSolutionProps(IVsHierarchy pHierarchy, string pszKey, IPropertyBag pPropBag)
         {
-            if ("AutomaticVersions".CompareTo(pszKey) == 0)
+            if (Strings.SolutionPersistenceKey.CompareTo(pszKey) == 0)
             {
                 Guid? projectID = pHierarchy.GetGuidProperty(VSConstants.VSITEMID_ROOT, (int)__VSHPROPID.VSHPROPID_ProjectIDGuid);
 

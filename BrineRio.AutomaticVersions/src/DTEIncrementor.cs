@@ -657,9 +657,9 @@ namespace BrineRio.AutomaticVersions
             var projectItem = ApplicationObject.Solution.FindProjectItem(filePath);
             // The file is changed through its editor document. If it was not open, it is opened
             // and closed afterwards without saving again, so an open editor keeps its state.
-            if (!projectItem.get_IsOpen("{FFFFFFFF-FFFF-FFFF-FFFF-FFFFFFFFFFFF}"))
+            if (!projectItem.get_IsOpen(EnvDTE.Constants.vsViewKindAny))
             {
-                OpenedWindow = projectItem.Open("{00000000-0000-0000-0000-000000000000}");
+                OpenedWindow = projectItem.Open(EnvDTE.Constants.vsViewKindPrimary);
             }
             var textDoco = projectItem.Document.Object("TextDocument") as TextDocument;
             // The replacement is a plain text replace with no find options, applied to every

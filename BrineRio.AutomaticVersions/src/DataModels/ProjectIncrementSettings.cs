@@ -137,7 +137,7 @@ namespace BrineRio.AutomaticVersions.DataModels
         {
             if (!HasBuildPropertyStorage)
             {
-                IncrementSettings settings = SettingsManager.Get(this.Project.GetProjectID(), Configuration, Platform, resetValues ? ValueType.OriginalValue : 0);
+                IncrementSettings settings = SettingsManager.Get(this.Project.GetProjectID(), Configuration, Platform, resetValues ? ValueType.OriginalValue : ValueType.Current);
                 // If SettingsManager returns null, the current values stay unchanged.
                 if (!ReferenceEquals(settings, null))
                 {

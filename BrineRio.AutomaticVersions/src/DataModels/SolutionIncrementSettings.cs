@@ -53,7 +53,7 @@ namespace BrineRio.AutomaticVersions.DataModels
         /// </summary>
         private void LoadSettings(bool resetValues)
         {
-            var settings = SettingsManager.Get(null, Configuration, Platform, resetValues ? ValueType.OriginalValue : 0);
+            var settings = SettingsManager.Get(null, Configuration, Platform, resetValues ? ValueType.OriginalValue : ValueType.Current);
             if (!ReferenceEquals(settings, null))
             {
                 this.CopyFrom(settings);
