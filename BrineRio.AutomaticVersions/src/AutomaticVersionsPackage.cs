@@ -517,37 +517,37 @@ namespace BrineRio.AutomaticVersions
 
         private void ReadPropertyValues(IPropertyBag properties, IncrementSettings settings)
         {
-            string platform = settings.Configuration.ResolveConfiguration(settings.Platform);
+            string configuration = settings.Configuration.ResolveConfiguration(settings.Platform);
             // Configuration-specific values are stored under the base key plus "." and the
             // resolved configuration. For example, if the configuration resolves to "Debug", the
             // key becomes the base name plus ".Debug". An empty result leaves the key unsuffixed,
             // which holds the settings shared by all configurations.
-            string platformSuffix = !string.IsNullOrWhiteSpace(platform) ? "." + platform : null;
+            string configurationSuffix = !string.IsNullOrWhiteSpace(configuration) ? "." + configuration : null;
 
-            settings.AssemblyInfoFilePath = properties.GetPropertyValue(Resources.AssemblyInfoFilePathVariable + platformSuffix);
-            settings.ShouldCreateLogs = properties.GetPropertyValueOrDefault(Resources.ShouldCreateLogs + platformSuffix, true);
-            settings.AdvancedSettingsExpanded = properties.GetPropertyValueOrDefault(Resources.AdvancedSettingsExpanded + platformSuffix, false);
+            settings.AssemblyInfoFilePath = properties.GetPropertyValue(Resources.AssemblyInfoFilePathVariable + configurationSuffix);
+            settings.ShouldCreateLogs = properties.GetPropertyValueOrDefault(Resources.ShouldCreateLogs + configurationSuffix, true);
+            settings.AdvancedSettingsExpanded = properties.GetPropertyValueOrDefault(Resources.AdvancedSettingsExpanded + configurationSuffix, false);
             // A missing value falls back to the defaults given here. These match what the writer
             // leaves out, so values omitted on save come back the same on load.
-            settings.PrimaryVersionType = properties.GetPropertyValueOrDefault(Resources.PrimaryVersionTypeVariable + platformSuffix, PrimaryVersionType.AssemblyVersion);
+            settings.PrimaryVersionType = properties.GetPropertyValueOrDefault(Resources.PrimaryVersionTypeVariable + configurationSuffix, PrimaryVersionType.AssemblyVersion);
 
-            settings.UpdateAssemblyVersion = properties.GetPropertyValueOrDefault(Resources.UpdateAssemblyVersionVariable + platformSuffix, false);
-            settings.UpdateAssemblyFileVersion = properties.GetPropertyValueOrDefault(Resources.UpdateAssemblyFileVersionVariable + platformSuffix, false);
-            settings.UpdateAssemblyInfoVersion = properties.GetPropertyValueOrDefault(Resources.UpdateAssemblyInfoVersionVariable + platformSuffix, false);
+            settings.UpdateAssemblyVersion = properties.GetPropertyValueOrDefault(Resources.UpdateAssemblyVersionVariable + configurationSuffix, false);
+            settings.UpdateAssemblyFileVersion = properties.GetPropertyValueOrDefault(Resources.UpdateAssemblyFileVersionVariable + configurationSuffix, false);
+            settings.UpdateAssemblyInfoVersion = properties.GetPropertyValueOrDefault(Resources.UpdateAssemblyInfoVersionVariable + configurationSuffix, false);
 
             // The version settings are parsed from whatever string is stored. When an update flag
             // was false at save time, nothing was written for these keys.
-            settings.AssemblyVersionSettings = VersionSettings.Parse(properties.GetPropertyValue(Resources.AssemblyVersionSettingsVariable + platformSuffix));
-            settings.AssemblyFileVersionSettings = VersionSettings.Parse(properties.GetPropertyValue(Resources.AssemblyFileVersionSettingsVariable + platformSuffix));
-            settings.AssemblyInfoVersionSettings = VersionSettings.Parse(properties.GetPropertyValue(Resources.AssemblyInfoVersionSettingsVariable + platformSuffix));
+            settings.AssemblyVersionSettings = VersionSettings.Parse(properties.GetPropertyValue(Resources.AssemblyVersionSettingsVariable + configurationSuffix));
+            settings.AssemblyFileVersionSettings = VersionSettings.Parse(properties.GetPropertyValue(Resources.AssemblyFileVersionSettingsVariable + configurationSuffix));
+            settings.AssemblyInfoVersionSettings = VersionSettings.Parse(properties.GetPropertyValue(Resources.AssemblyInfoVersionSettingsVariable + configurationSuffix));
 
-            settings.UpdatePackageVersion = properties.GetPropertyValueOrDefault(Resources.UpdatePackageVersion + platformSuffix, false);
-            settings.PackageVersionSettings = SemVerIncrementSettings.Parse(properties.GetPropertyValue(Resources.PackageVersionSettings + platformSuffix));
+            settings.UpdatePackageVersion = properties.GetPropertyValueOrDefault(Resources.UpdatePackageVersion + configurationSuffix, false);
+            settings.PackageVersionSettings = SemVerIncrementSettings.Parse(properties.GetPropertyValue(Resources.PackageVersionSettings + configurationSuffix));
 
-            settings.AssemblyInfoVersionSemVerSettings = SemVerIncrementSettings.Parse(properties.GetPropertyValue(Resources.AssemblyInfoVersionSemVerSettings + platformSuffix));
-            settings.AssemblyInfoVersionType = properties.GetPropertyValueOrDefault(Resources.AssemblyInfoVersionTypeVariable + platformSuffix, VersionType.SettingsVersion);
+            settings.AssemblyInfoVersionSemVerSettings = SemVerIncrementSettings.Parse(properties.GetPropertyValue(Resources.AssemblyInfoVersionSemVerSettings + configurationSuffix));
+            settings.AssemblyInfoVersionType = properties.GetPropertyValueOrDefault(Resources.AssemblyInfoVersionTypeVariable + configurationSuffix, VersionType.SettingsVersion);
 
-            settings.InheritWinAppVersionFrom = properties.GetPropertyValueOrDefault(Resources.InheritWinAppVersionFromVariable + platformSuffix, WindowsApplicationVersionType.None);
+            settings.InheritWinAppVersionFrom = properties.GetPropertyValueOrDefault(Resources.InheritWinAppVersionFromVariable + configurationSuffix, WindowsApplicationVersionType.None);
         }
 
         int IVsPersistSolutionProps.QuerySaveSolutionProps(IVsHierarchy pHierarchy, VSQUERYSAVESLNPROPS[] pqsspSave)

@@ -54,7 +54,7 @@ namespace BrineRio.AutomaticVersions
         {
             var queue = this.GetProcessingQueue(project);
             var activeConfigurationName = project.ConfigurationManager.ActiveConfiguration.ConfigurationName;
-            var activtePlatformName = project.ConfigurationManager.ActiveConfiguration.PlatformName;
+            var activePlatformName = project.ConfigurationManager.ActiveConfiguration.PlatformName;
             string assemblyInfoPath;
 
             // Project is .net standard
@@ -101,7 +101,7 @@ namespace BrineRio.AutomaticVersions
         public void IncrementVersionFramework(Project project, string assemblyInfoPath, IncrementSettings settings, bool isNewVersion = false, BuildCommandType? buildCommandType = null)
         {
             var activeConfigurationName = project.ConfigurationManager.ActiveConfiguration.ConfigurationName;
-            var activtePlatformName = project.ConfigurationManager.ActiveConfiguration.PlatformName;
+            var activePlatformName = project.ConfigurationManager.ActiveConfiguration.PlatformName;
 
             if (!File.Exists(assemblyInfoPath))
             {
@@ -116,7 +116,7 @@ namespace BrineRio.AutomaticVersions
                 // AssemblyInfo file exists and configuration matches (if specified).
                 if ((settings.Configuration == null && settings.Platform == null) ||
                     (settings.Configuration != null && settings.Platform != null &&
-                    settings.Configuration.Equals(activeConfigurationName, StringComparison.OrdinalIgnoreCase) && settings.Platform.Equals(activtePlatformName, StringComparison.OrdinalIgnoreCase))
+                    settings.Configuration.Equals(activeConfigurationName, StringComparison.OrdinalIgnoreCase) && settings.Platform.Equals(activePlatformName, StringComparison.OrdinalIgnoreCase))
                     )
                 {
                     // Increment 'AssemblyVersion'.
@@ -221,7 +221,7 @@ namespace BrineRio.AutomaticVersions
         public void IncrementVersionStandard(Project project, IncrementSettings settings, bool isNewVersion = false, BuildCommandType? buildCommandType = null)
         {
             var activeConfigurationName = project.ConfigurationManager.ActiveConfiguration.ConfigurationName;
-            var activtePlatformName = project.ConfigurationManager.ActiveConfiguration.PlatformName;
+            var activePlatformName = project.ConfigurationManager.ActiveConfiguration.PlatformName;
 
             if (!File.Exists(project.FileName))
             {
@@ -235,7 +235,7 @@ namespace BrineRio.AutomaticVersions
                 // AssemblyInfo file exists and configuration matches (if specified).
                 if ((settings.Configuration == null && settings.Platform == null) ||
                     (settings.Configuration != null && settings.Platform != null &&
-                    settings.Configuration.Equals(activeConfigurationName, StringComparison.OrdinalIgnoreCase) && settings.Platform.Equals(activtePlatformName, StringComparison.OrdinalIgnoreCase))
+                    settings.Configuration.Equals(activeConfigurationName, StringComparison.OrdinalIgnoreCase) && settings.Platform.Equals(activePlatformName, StringComparison.OrdinalIgnoreCase))
                     )
                 {
                     // Increment 'AssemblyVersion'.
@@ -661,10 +661,10 @@ namespace BrineRio.AutomaticVersions
             {
                 OpenedWindow = projectItem.Open(EnvDTE.Constants.vsViewKindPrimary);
             }
-            var textDoco = projectItem.Document.Object("TextDocument") as TextDocument;
+            var textDocument = projectItem.Document.Object("TextDocument") as TextDocument;
             // The replacement is a plain text replace with no find options, applied to every
             // occurrence of the matched text.
-            textDoco.ReplaceText(textToReplace, replacementText, (int)vsFindOptions.vsFindOptionsNone);
+            textDocument.ReplaceText(textToReplace, replacementText, (int)vsFindOptions.vsFindOptionsNone);
             projectItem.Document.Save();
             if (OpenedWindow != null)
             {
@@ -694,12 +694,12 @@ namespace BrineRio.AutomaticVersions
         private Queue<IncrementSettings> GetProcessingQueue(Project project)
         {
             var activeConfigurationName = project.ConfigurationManager.ActiveConfiguration.ConfigurationName;
-            var activtePlatformName = project.ConfigurationManager.ActiveConfiguration.PlatformName;
+            var activePlatformName = project.ConfigurationManager.ActiveConfiguration.PlatformName;
 
             Queue<IncrementSettings> queue = new Queue<IncrementSettings>();
 
             // Add Project Configuration and Platform Settings
-            queue.Enqueue(new BrineRio.AutomaticVersions.DataModels.ProjectIncrementSettings(project, activeConfigurationName, activtePlatformName));
+            queue.Enqueue(new BrineRio.AutomaticVersions.DataModels.ProjectIncrementSettings(project, activeConfigurationName, activePlatformName));
 
             // Add Project All Configurations and Platforms Settings
             queue.Enqueue(new BrineRio.AutomaticVersions.DataModels.ProjectIncrementSettings(project));
@@ -707,12 +707,12 @@ namespace BrineRio.AutomaticVersions
             // Climb the hierarchy for parent project (if any) and add to queue.
             for (var parent = GetParentProject(project); parent != null; parent = GetParentProject(parent)) 
             {
-                queue.Enqueue(new BrineRio.AutomaticVersions.DataModels.ProjectIncrementSettings(parent, activeConfigurationName, activtePlatformName));
+                queue.Enqueue(new BrineRio.AutomaticVersions.DataModels.ProjectIncrementSettings(parent, activeConfigurationName, activePlatformName));
                 queue.Enqueue(new BrineRio.AutomaticVersions.DataModels.ProjectIncrementSettings(parent));
             }
 
             // Add Solution Configuration and Platform Settings
-            queue.Enqueue(new BrineRio.AutomaticVersions.DataModels.SolutionIncrementSettings(activeConfigurationName, activtePlatformName));
+            queue.Enqueue(new BrineRio.AutomaticVersions.DataModels.SolutionIncrementSettings(activeConfigurationName, activePlatformName));
             // Add Solution All Configurations and Platforms Settings
             queue.Enqueue(new BrineRio.AutomaticVersions.DataModels.SolutionIncrementSettings());
             // Add Global Settings

@@ -187,12 +187,12 @@ namespace BrineRio.AutomaticVersions
             }
 
             // Comparisons here ignore case, so changing only the case of a value is not written.
-            var somevalue = globals.GetGlobalVariable(variableName);
+            var currentValue = globals.GetGlobalVariable(variableName);
 
-            if (somevalue != null)
+            if (currentValue != null)
             {
                 // the variable already exists, only update if the value is different
-                if (string.Compare(somevalue, value, true) != 0)
+                if (string.Compare(currentValue, value, true) != 0)
                 {
                     globals.SetGlobalVariable(variableName, value);
                 }

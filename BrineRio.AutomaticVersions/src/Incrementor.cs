@@ -95,10 +95,10 @@ namespace BrineRio.AutomaticVersions
         public void GetLocation(string fileContents, int index, out int line, out int column)
         {
             int i = 0;
-            string[] newLine = fileContents.Split(new[]{ Environment.NewLine }, StringSplitOptions.None);
-            for (int lineNo = 0; lineNo < newLine.Length; lineNo++)
+            string[] lines = fileContents.Split(new[]{ Environment.NewLine }, StringSplitOptions.None);
+            for (int lineNo = 0; lineNo < lines.Length; lineNo++)
             {
-                int length = newLine[lineNo].Length;
+                int length = lines[lineNo].Length;
                 // An index from the line's first character up to its last one qualifies.
                 if (i + length > index && i <= index)
                 {

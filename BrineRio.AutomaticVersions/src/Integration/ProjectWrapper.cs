@@ -121,8 +121,8 @@ namespace BrineRio.AutomaticVersions.Integration
         {
             if (pHierarchy != null)
             {
-                var proj = (EnvDTE80.Solution2)IdeContext.DTE.Solution;
-                var deps = proj.SolutionBuild.BuildDependencies.Item(DTEProject.UniqueName);
+                var solution = (EnvDTE80.Solution2)IdeContext.DTE.Solution;
+                var deps = solution.SolutionBuild.BuildDependencies.Item(DTEProject.UniqueName);
                 if (deps != null)
                 {
                     var requiredProjects = deps.RequiredProjects as System.Array;
@@ -130,9 +130,9 @@ namespace BrineRio.AutomaticVersions.Integration
                     {
                         for (int i = 0; i < requiredProjects.Length; i++)
                         {
-                            EnvDTE.Project proj2 = requiredProjects.GetValue(i) as EnvDTE.Project;
+                            EnvDTE.Project requiredProject = requiredProjects.GetValue(i) as EnvDTE.Project;
                             // Compares hierarchy references, not project names.
-                            if (proj2 != null && proj2.GetHierarchy() == pHierarchy)
+                            if (requiredProject != null && requiredProject.GetHierarchy() == pHierarchy)
                             {
                                 return true;
                             }

@@ -196,7 +196,7 @@ namespace BrineRio.AutomaticVersions.Windows
             item.Cursor = Cursors.Arrow;
         }
 
-        private void TreeItem_Selected(object _sender, RoutedEventArgs e)
+        private void TreeItem_Selected(object sender, RoutedEventArgs e)
         {
             // Selected bubbles to ancestor items; marking it handled stops the parent project or
             // solution node from also reacting with its own data.
@@ -204,7 +204,7 @@ namespace BrineRio.AutomaticVersions.Windows
             ToggleFileDialog(true);
             SettingsSublabel.Visibility = Visibility.Visible;
 
-            var data = (TreeViewItemInformation)(_sender as TreeViewItem).Tag;
+            var data = (TreeViewItemInformation)(sender as TreeViewItem).Tag;
             // Settings are reloaded only when switching to a different project or the solution,
             // not when moving between leaves of the same one.
             if (ViewModel.SelectedItem != data.ProjectUniqueName)
@@ -452,8 +452,8 @@ namespace BrineRio.AutomaticVersions.Windows
             // ResetSourceTypeComboBoxes, are ignored so they don't write back to the view model.
             if (e.AddedItems.Count > 0 && e.RemovedItems.Count > 0)
             {
-                var styleDesigner = e.AddedItems[0] as EnumType<IncrementSettingsSourceType>;
-                ViewModel.SelectedPackageVersionFormat = styleDesigner;
+                var selectedSource = e.AddedItems[0] as EnumType<IncrementSettingsSourceType>;
+                ViewModel.SelectedPackageVersionFormat = selectedSource;
             }
         }
 
@@ -461,8 +461,8 @@ namespace BrineRio.AutomaticVersions.Windows
         {
             if (e.AddedItems.Count > 0 && e.RemovedItems.Count > 0)
             {
-                var styleDesigner = e.AddedItems[0] as EnumType<IncrementSettingsSourceType>;
-                ViewModel.SelectedAssemblyVersionFormat = styleDesigner;
+                var selectedSource = e.AddedItems[0] as EnumType<IncrementSettingsSourceType>;
+                ViewModel.SelectedAssemblyVersionFormat = selectedSource;
             }
         }
 
@@ -470,8 +470,8 @@ namespace BrineRio.AutomaticVersions.Windows
         {
             if (e.AddedItems.Count > 0 && e.RemovedItems.Count > 0)
             {
-                var styleDesigner = e.AddedItems[0] as EnumType<IncrementSettingsSourceType>;
-                ViewModel.SelectedAssemblyFileVersionFormat = styleDesigner;
+                var selectedSource = e.AddedItems[0] as EnumType<IncrementSettingsSourceType>;
+                ViewModel.SelectedAssemblyFileVersionFormat = selectedSource;
             }
         }
 
@@ -479,8 +479,8 @@ namespace BrineRio.AutomaticVersions.Windows
         {
             if (e.AddedItems.Count > 0 && e.RemovedItems.Count > 0)
             {
-                var styleDesigner = e.AddedItems[0] as EnumType<IncrementSettingsSourceType>;
-                ViewModel.SelectedAssemblyInfoVersionFormat = styleDesigner;
+                var selectedSource = e.AddedItems[0] as EnumType<IncrementSettingsSourceType>;
+                ViewModel.SelectedAssemblyInfoVersionFormat = selectedSource;
 
                 // Only the informational version source decides which of the two selectors is
                 // shown.
