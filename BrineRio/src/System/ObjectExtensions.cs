@@ -113,8 +113,8 @@ namespace System
 		internal static string GetDescriptionInternal(this object value)
 		{
 			// Without a Description attribute the display name is returned instead.
-			var divDesc = value.GetCustomAttribute<ComponentModel.DescriptionAttribute>(false);
-			return (divDesc == null ? GetDisplayName(value) : divDesc.Description);
+			var description = value.GetCustomAttribute<ComponentModel.DescriptionAttribute>(false);
+			return (description == null ? GetDisplayName(value) : description.Description);
 		}
 
 

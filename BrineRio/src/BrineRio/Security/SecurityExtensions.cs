@@ -11,7 +11,7 @@ namespace BrineRio.Security
     public static class SecurityExtensions
     {
 
-        static Func<StringBuilder, byte, StringBuilder> bw = (sb, b) => sb.Append(b.ToString("X2"));
+        static Func<StringBuilder, byte, StringBuilder> appendHexByte = (sb, b) => sb.Append(b.ToString("X2"));
 
         public static string ToMd5Fingerprint(this string s)
         {
@@ -19,7 +19,7 @@ namespace BrineRio.Security
             MD5 md5 = new MD5CryptoServiceProvider();
             var hashedBytes = md5.ComputeHash(bytes);
 
-            return hashedBytes.Aggregate(new StringBuilder(32), bw).ToString();
+            return hashedBytes.Aggregate(new StringBuilder(32), appendHexByte).ToString();
         }
 
         public static SecureString ToSecureString(this string str)

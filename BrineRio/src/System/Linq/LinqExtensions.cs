@@ -632,18 +632,18 @@ namespace System.Linq
         public static string ToConcatenatedString<T>(this IEnumerable<T> source, Func<T, String> selector, String separator)
         {
             var builder = new StringBuilder();
-            // first is false until an item has been written. After that, the separator is placed
+            // written is false until an item has been written. After that, the separator is placed
             // before each later item. For example, "a","b","c" with "," gives "a,b,c", and an
             // empty source gives an empty string.
-            bool first = false;
+            bool written = false;
             foreach (T item in source)
             {
-                if (first)
+                if (written)
                     builder.Append(separator);
 
                 builder.Append(selector(item));
 
-                first = true;
+                written = true;
             }
 
             return builder.ToString();

@@ -64,9 +64,9 @@ namespace System.Collections.Generic
 					// An even count averages the two middle values through double, e.g. 2 and 5
 					// give 3.5, which ChangeType then converts back to TReturn and may round for
 					// integer types.
-					double doubleValue = Convert.ToDouble(data[count / 2 - 1]);
-					double Num = Convert.ToDouble(data[count / 2]);
-					return (TReturn)Convert.ChangeType((doubleValue + Num) / 2, typeof(TReturn));
+					double lowerMiddle = Convert.ToDouble(data[count / 2 - 1]);
+					double upperMiddle = Convert.ToDouble(data[count / 2]);
+					return (TReturn)Convert.ChangeType((lowerMiddle + upperMiddle) / 2, typeof(TReturn));
 				}
 				else
 				{
