@@ -318,8 +318,7 @@ namespace BrineRio.AutomaticVersions
                 Match match = pattern.Match(fileContents);
                 if (match.Success)
                 {
-                    var currentVersion = match.Groups["Version"].Value;
-                    return currentVersion;
+                    return match.Groups["Version"].Value;
                 }
                 return versionDefault;
             }
@@ -744,8 +743,7 @@ namespace BrineRio.AutomaticVersions
                 }
             }
 
-            AssemblyInfoFilePath = ResolveAssemblyInfoFilePath(projectFileName, AssemblyInfoFilePath);
-            return AssemblyInfoFilePath;
+            return ResolveAssemblyInfoFilePath(projectFileName, AssemblyInfoFilePath);
         }
 
         /// <summary>

@@ -235,7 +235,7 @@ namespace BrineRio.AutomaticVersions
                 // Falls back to scanning top-level solution projects by project GUID when the
                 // hierarchy exposes no automation object; still null if none matches.
                 var id = hierarchy.GetGuidProperty(VSConstants.VSITEMID_ROOT, (int)__VSHPROPID.VSHPROPID_ProjectIDGuid);
-                value = ((_Solution)IdeContext.DTE.Solution).Projects.Cast<Project>().Where(q => q.GetProjectID() == id).SingleOrDefault();
+                value = IdeContext.DTE.Solution.Projects.Cast<Project>().Where(q => q.GetProjectID() == id).SingleOrDefault();
             }
 
             return (Project)value;

@@ -126,16 +126,12 @@ namespace BrineRio.AutomaticVersions
         /// </summary>
         public static bool HasModifications(Guid? projectID)
         {
-            var settings = SettingsManager.Get(projectID, ValueType.ModifiedValue);
-            var count = settings.Count();
-            return count > 0;
+            return SettingsManager.Get(projectID, ValueType.ModifiedValue).Any();
         }
 
         public static bool HasModifications(Guid? projectID, string configuration, string platform)
         {
-            var settings = SettingsManager.Get(projectID, configuration, platform, ValueType.ModifiedValue);
-            var result = settings != null;
-            return result;
+            return SettingsManager.Get(projectID, configuration, platform, ValueType.ModifiedValue) != null;
         }
 
         public static void Remove(Guid? projectID)

@@ -31,10 +31,7 @@ namespace BrineRio.VisualStudio {
         public static DTE2 DTE {
             get {
                 // Null whenever Current is null.
-                var result =
-                        Current != null ? Current.ApplicationObject :
-                        null;
-                return result;
+                return Current != null ? Current.ApplicationObject : null;
             }
         }
     }

@@ -84,7 +84,7 @@ namespace BrineRio.AutomaticVersions.ViewModels
                                         // A wrapper that throws NotImplementedException for this
                                         // project kind is skipped rather than failing the whole
                                         // list.
-                                        _Projects.Insert(0, new ProjectWrapper((EnvDTE.Project)subItem));
+                                        _Projects.Insert(0, new ProjectWrapper(subItem));
                                     }
                                     catch (NotImplementedException)
                                     {
@@ -463,8 +463,7 @@ namespace BrineRio.AutomaticVersions.ViewModels
         {
             try
             {
-                var devenvPath = project.Properties.Item("OutputType").Value.ToString();
-                return devenvPath;
+                return project.Properties.Item("OutputType").Value.ToString();
             }
             catch (ArgumentException)
             {

@@ -775,7 +775,7 @@ namespace System.Linq
         public static IQueryable<T> AsExpandable<T>(this IQueryable<T> query)
         {
             // A query that is already expandable is returned as it is, so it is not wrapped twice.
-            if (query is ExpandableQuery<T>) return (ExpandableQuery<T>)query;
+            if (query is ExpandableQuery<T>) return query;
             return new ExpandableQuery<T>(query);
         }
 
@@ -1052,7 +1052,7 @@ namespace System.Linq
 
             // If no matching overload is found, this throws InvalidOperationException instead of
             // returning null into Expression.Call.
-            if (containsMethod == (MethodInfo)null)
+            if (containsMethod == null)
                 throw new InvalidOperationException
                     ("Unable to locate Contains");
 

@@ -107,7 +107,7 @@ namespace BrineRio.Linq.Expressions
 
         public override LambdaExpression Lambda
         {
-            get { return (LambdaExpression) this._exp; }
+            get { return this._exp; }
         }
 
         LambdaExpression ICompiledExpression.Expression
