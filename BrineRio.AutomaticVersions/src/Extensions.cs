@@ -17,7 +17,7 @@ namespace BrineRio.AutomaticVersions
 {
     public static class Extensions
     {
-        private static readonly Guid WebSiteProjectGuid = new Guid("{E24C65DC-7377-472b-9ABA-BC803B73C61A}");
+        private static readonly Guid WebSiteProjectGuid = new Guid(WebSiteProjectID);
 
         private const string PackageLibraryProjectID = "{8BB2217D-0F2D-49D1-97BC-3654ED321F3B}";
         private const string SharedLibraryProjectID = "{D954291E-2A0B-460D-934E-DC6B0785DB48}";
@@ -98,9 +98,9 @@ namespace BrineRio.AutomaticVersions
             // the hierarchy and formatted with braces to match the constants.
             if (!project.IsLoaded())
             {
-                var p = GetHierarchy(project).GetGuidProperty(VSConstants.VSITEMID_ROOT, (int)__VSHPROPID.VSHPROPID_TypeGuid);
+                var typeGuid = GetHierarchy(project).GetGuidProperty(VSConstants.VSITEMID_ROOT, (int)__VSHPROPID.VSHPROPID_TypeGuid);
                 // Empty string when the hierarchy or its type GUID is unavailable.
-                return p.HasValue ? p.Value.ToString("B") : string.Empty;
+                return typeGuid.HasValue ? typeGuid.Value.ToString("B") : string.Empty;
             }
 
             return project?.Kind;
