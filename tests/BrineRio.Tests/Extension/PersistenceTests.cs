@@ -16,7 +16,7 @@ using ValueType = BrineRio.AutomaticVersions.ValueType;
 
 namespace BrineRio.Tests.Extension
 {
-#pragma warning disable CS0618 // the legacy settings classes are what the upgrade job runs through
+#pragma warning disable CS0618 // the legacy settings classes are what the upgrade runs through
     public class PersistenceTests : IDisposable
     {
         public PersistenceTests()
